@@ -1,0 +1,15 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using Microsoft.VisualC;
+
+/// <summary>
+/// Opaque 16-byte native block; the field only sets its alignment.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+[NativeCppClass]
+[MiscellaneousBits(65)]
+[DebugInfoInPDB]
+internal struct _tagSBulkOutParameters
+{
+    private long data;
+}

@@ -1,0 +1,67 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using LiveCharts;
+using LiveCharts.Wpf;
+using Verification.ViewModels;
+using Verification.Utilities;
+using Verification.Common;
+using System.Windows.Threading;
+using Microsoft.Win32;
+using static Verification.Enums.YOLOv5RegTable;
+using static Verification.Utilities.LogHelper;
+using Verification.View;
+using RegTable.Model;
+using static SimpleDemo.Extension;
+using System.Drawing;
+using System.Drawing.Imaging;
+using TheRFramework.Utilities;
+
+using Brushes = System.Windows.Media.Brushes;
+
+
+
+namespace Verification
+{
+    /// <summary>
+    /// PageSegmentation.xaml 的交互逻辑
+    /// </summary>
+
+    public partial class PageSegmentation : Page, PageInterface
+    {
+        PageSegmentationViewModel _viewmodel;
+        /// <summary>
+        /// Null unless the fx3feed check returns 1. The view model must accept a null feed.
+        /// </summary>
+        FeedImage feedImage;
+        public PageSegmentation(PageViewModels _pageshare,UIlayerDef uIlayerDef)
+        {
+            InitializeComponent();
+
+
+            if (_pageshare.CheckDriverValid("fx3feed") == 1)
+            {
+                feedImage = new FeedImage(_pageshare);
+                feedImage.Show();
+            }
+                
+
+            _viewmodel = new PageSegmentationViewModel(_pageshare, uIlayerDef, feedImage);
+            this.DataContext = _viewmodel;
+        }
+        public void LogEnable(uint flag)
+        {
+            if (_viewmodel != null) _viewmodel.Log_En(flag);
+        }
+        /// <summary>
+        /// Only the view model is closed here. The feed window created in the constructor is
+        /// neither closed nor cleared by this method.
+        /// </summary>
+        public void Close()
+        {
+            if (_viewmodel != null) _viewmodel.Close();
+            _viewmodel = null;
+        }
+
+    }
+}
