@@ -2,6 +2,7 @@ using System;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 
+namespace lanberen {
 public partial class CPciMCppBridge : IDisposable
 {
 private unsafe HINSTANCE__* m_hEVRAVIO_PCI;                                  // 模块句柄
@@ -186,4 +187,5 @@ private int m_bIsConstructSuccess;                                       // 构�
         // Keeps the runtime from finalizing this object once its resources are already released.
         GC.SuppressFinalize(this);
     }
+}
 }
