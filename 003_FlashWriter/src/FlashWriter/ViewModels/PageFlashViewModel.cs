@@ -4,7 +4,7 @@ using FlashWriter;
 using FlashWriter.Utilities;
 
 using CyleRa.Model;
-using CyleRa.Common;
+using TheRFramework.Utilities;
 
 using System;
 using System.Collections.Generic;
