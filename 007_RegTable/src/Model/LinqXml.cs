@@ -5,6 +5,7 @@ using System.Xml.Linq;
 using LinqToExcel;
 using System.IO;
 using LinqToExcel.Domain;
+using LinqToExcel.Query;
 
 
 namespace RegTable.Model
@@ -356,8 +357,8 @@ namespace RegTable.Model
                 // encrypt and save encrypted file
                 EncoderApi encoder = new EncoderApi();
                 encoder.AESEncrypt( workingPath + "\\dont_copy_me_to_customer.xml", workingPath + "\\evvivio.en", EncoderApi.IVOption.IVOptionPadding);
-                encoder.EvvivioEncrypt( workingPath + "\\dont_copy_me_to_customer.xml", workingPath + "\\evvivio");
-                encoder.EvvivioDecrypt( workingPath + "\\evvivio", workingPath + "\\decrypt_from_evvivio.xml");
+                encoder.PixEncrypt( workingPath + "\\dont_copy_me_to_customer.xml", workingPath + "\\evvivio");
+                encoder.PixDecrypt( workingPath + "\\evvivio", workingPath + "\\decrypt_from_evvivio.xml");
             }
 
             // here is the end
@@ -491,8 +492,8 @@ namespace RegTable.Model
                 // encrypt and save encrypted file
                 EncoderApi encoder = new EncoderApi();
                 encoder.AESEncrypt(workingPath + "\\dont_copy_me_to_customer_MobileNet.xml", workingPath + "\\evvivioMob.en", EncoderApi.IVOption.IVOptionPadding);
-                encoder.EvvivioEncrypt(workingPath + "\\dont_copy_me_to_customer_MobileNet.xml", workingPath + "\\evvivioMob");
-                encoder.EvvivioDecrypt(workingPath + "\\evvivioMob", workingPath + "\\decrypt_from_evvivioMob.xml");
+                encoder.PixEncrypt(workingPath + "\\dont_copy_me_to_customer_MobileNet.xml", workingPath + "\\evvivioMob");
+                encoder.PixDecrypt(workingPath + "\\evvivioMob", workingPath + "\\decrypt_from_evvivioMob.xml");
             }
 
             // here is the end

@@ -1,7 +1,6 @@
 using LinqToExcel;
 using LinqToExcel.Attributes;
 using LinqToExcel.Domain;
-using LinqToExcel.Extensions;
 using LinqToExcel.Query;
 
 namespace RegTable.Model

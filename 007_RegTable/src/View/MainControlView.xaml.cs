@@ -18,11 +18,11 @@ namespace RegTable.View
         public int selectedBankInt = 0;
         public string selectedBank;
 
-        private ViewModel.RegTable xmlDataSource = null;//define struct for Reg table
+        private ViewModel.Table xmlDataSource = null;//define struct for Reg table
 
         public MainControlView()
         {
-            xmlDataSource = new ViewModel.RegTable(); //Initial Struct
+            xmlDataSource = new ViewModel.Table(); //Initial Struct
             InitializeComponent();
             this.Mygrid.DataContext = this.xmlDataSource;//Connect UI and program variable
             
