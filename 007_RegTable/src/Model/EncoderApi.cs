@@ -3,6 +3,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 
 namespace RegTable.Model
@@ -170,6 +171,18 @@ namespace RegTable.Model
 					XDocument xmlData = XDocument.Load(stream);
 					xml = xmlData;
 				}
+			}
+		}
+
+		// decrypt without saving to disk and load the result as an XmlDocument
+		public void AESDecrypt(string inputciphertextFilename, MemoryStream ms, ref XmlDocument xml, IVOption option)
+		{
+			XDocument xmlData = null;
+			AESDecrypt(inputciphertextFilename, ms, ref xmlData, option);
+			if (xmlData != null)
+			{
+				xml = new XmlDocument();
+				xml.Load(xmlData.CreateReader());
 			}
 		}
 

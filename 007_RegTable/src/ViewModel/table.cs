@@ -324,7 +324,7 @@ namespace RegTable.ViewModel
 
 
                 // The initial value becomes the live Value; a register without one starts at 0.
-                XElement value = r.Element("Initial_Value__DEC");
+                XElement value = r.Element("Default");
                 if (value == null)
                     r.Add(new XElement("Value", 0)); //0 for rest value default
                 else
@@ -488,7 +488,7 @@ namespace RegTable.ViewModel
                     RegTable.Model.DevWrapper.BeforeFromDviceHandler();
                 this.UpdateBankToDevice(from bank in Root.Elements("Bank")
                                         select bank, writeAll);
-                if (RegTable.Model.DevWrapper.BeforeFromDviceHandler != null)
+                if (RegTable.Model.DevWrapper.AfterFromDviceHandler != null)
                     RegTable.Model.DevWrapper.AfterFromDviceHandler();
             }
             catch (Exception ex)
@@ -675,7 +675,7 @@ namespace RegTable.ViewModel
                 processAscCommands(this.ds, regs);
                 // The tree is re-read afterwards because the script wrote the device directly.
                 UpdateBankFromDevice(true);
-                if (DevWrapper.BeforeFromDviceHandler != null)
+                if (DevWrapper.AfterFromDviceHandler != null)
                     DevWrapper.AfterFromDviceHandler();
 
                 MessageBox.Show("Load finished.");
@@ -722,12 +722,12 @@ namespace RegTable.ViewModel
                     writer.Flush();
                     writer.Close();
                     fStream.Close();
-                    if (DevWrapper.BeforeFromDviceHandler != null)
+                    if (DevWrapper.AfterFromDviceHandler != null)
                         DevWrapper.AfterFromDviceHandler();
                 }
                 catch
                 {
-                    if (DevWrapper.BeforeFromDviceHandler != null)
+                    if (DevWrapper.AfterFromDviceHandler != null)
                         DevWrapper.AfterFromDviceHandler();
                 }
 
