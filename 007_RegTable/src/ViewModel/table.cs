@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using System.Windows.Input;
 using System.IO;
 using System.Xml.Linq;
 using System.Text.RegularExpressions;
@@ -187,6 +188,15 @@ namespace RegTable.ViewModel
         }
 
         public XElement Root { get; private set; }
+
+        /// <summary>
+        /// The window's buttons: Read and Write take the bank from the TextBox passed as the
+        /// command parameter; Load and Save ask for an .asc file.
+        /// </summary>
+        public ICommand ReadCommand { get { return new CommandHandler2(doReadReg, () => true); } }
+        public ICommand WriteCommand { get { return new CommandHandler2(doWriteReg, () => true); } }
+        public ICommand LoadCommand { get { return new CommandHandler(doLoadReg, () => true); } }
+        public ICommand SaveCommand { get { return new CommandHandler(doSaveReg, () => true); } }
 
         ///////////////////////////////////////////////////////////////////////
         // Operations
