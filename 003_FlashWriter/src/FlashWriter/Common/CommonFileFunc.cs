@@ -23,9 +23,9 @@ namespace FlashWriter.Common
         }
         /// <summary>
         /// Same as above with a caller-supplied filter; filterIndex picks which filter starts
-        /// selected.
+        /// selected, the first one unless given.
         /// </summary>
-        public string OpenFileDialog(string filter, int filterIndex)
+        public string OpenFileDialog(string filter, int filterIndex = 1)
         {
             string path = "";
             using (var dialog = new OpenFileDialog())

@@ -8,6 +8,10 @@ namespace FlashWriter.Model
         public const int TO_DO_ERASE_MASS = 2;
         public const int TO_DO_PROGRAM = 3;
         public const int TO_DO_SKIP = 4;
+        /// <summary>
+        /// The controls' CRC job; no button asks for it and the controls do nothing for it.
+        /// </summary>
+        public const int FLASH_CRCATP = 5;
 
         public int toDo = 0;
 

@@ -101,7 +101,7 @@ namespace FlashWriter.Model
                     int last_page_size;
                     switch (_param.toDo)
                     {
-                        case FlashParam.FLASH_ERASE_SINGLE:
+                        case FlashParam.TO_DO_ERASE_SINGLE:
                             msg = "";
                             if (_param.initialCommands == null)
                             {
@@ -141,7 +141,7 @@ namespace FlashWriter.Model
                                 errorMsg = "|ERR EraseSingle ";
                             }
                             break;
-                        case FlashParam.FLASH_ERASE_MASS:
+                        case FlashParam.TO_DO_ERASE_MASS:
                             msg = "";//not used
                             if (_param.initialCommands == null)
                             {
@@ -168,7 +168,7 @@ namespace FlashWriter.Model
                                 errorMsg = "|ERR EraseMass ";
                             }
                             break;
-                        case FlashParam.FLASH_PROGRAM:
+                        case FlashParam.TO_DO_PROGRAM:
                             stopWatch = new Stopwatch();
                             stopWatch.Reset();
                             stopWatch.Start();

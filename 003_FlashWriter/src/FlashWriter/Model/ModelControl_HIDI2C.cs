@@ -117,7 +117,7 @@ namespace FlashWriter.Model
                     byte[] file;
                     switch (_param.toDo)
                     {
-                        case FlashParam.FLASH_ERASE_SINGLE:
+                        case FlashParam.TO_DO_ERASE_SINGLE:
                             msg = "";
 
                             for (int i = 0; i < _param.startPageList.Count; i++)
@@ -143,10 +143,10 @@ namespace FlashWriter.Model
 
                             }
                             break;
-                        case FlashParam.FLASH_ERASE_MASS:
+                        case FlashParam.TO_DO_ERASE_MASS:
                             msg = "";//not used
                             break;
-                        case FlashParam.FLASH_PROGRAM:
+                        case FlashParam.TO_DO_PROGRAM:
                             stopWatch = new Stopwatch();
                             stopWatch.Reset();
                             stopWatch.Start();
