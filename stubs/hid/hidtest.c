@@ -1,0 +1,90 @@
+/* Stand-in for the vendor's hidtest.dll, built as libhidtest.so off Windows: register and flash
+ * access on the device handed in by SetI2cIoHandle (see hiddev.h). A flash write runs between
+ * UrFunc WRITE_S and WRITE_E with UrType FLASH: each Write256bData programs up to 256 bytes of
+ * the data at its offset from page UrParam on; as in NOR flash, programming only clears bits. */
+#include "hiddev.h"
+
+#define UR_TYPE_FLASH 0x01
+#define UR_FUNC_WRITE_S 0x01
+
+static struct hid_device_ *io;
+
+static unsigned char *flash_at(unsigned int offset)
+{
+    return offset < sizeof io->flash ? io->flash + offset : 0;
+}
+
+void SetI2cIoHandle(struct hid_device_ *i2c_io)
+{
+    io = i2c_io;
+}
+
+void WriteRegister(unsigned char bank, unsigned char addr, unsigned char data)
+{
+    if (io && io->is_open)
+        io->registers[bank][addr] = data;
+}
+
+unsigned char ReadRegister(unsigned char bank, unsigned char addr)
+{
+    return io && io->is_open ? io->registers[bank][addr] : 0;
+}
+
+void EraseFlashFrom(unsigned short page, unsigned int size)
+{
+    unsigned int n, start = (unsigned int)page * HIDDEV_PAGE_SIZE;
+    unsigned char *cell;
+
+    for (n = 0; io && io->is_open && n < size && (cell = flash_at(start + n)); n++)
+        *cell = 0xFF;
+}
+
+void WriteUrType(unsigned char t)
+{
+    if (io && io->is_open)
+        io->ur_type = t;
+}
+
+void WriteUrFunc(unsigned char f)
+{
+    if (io && io->is_open)
+        io->ur_func = f;
+}
+
+void WriteUrLength(unsigned int length)
+{
+    if (io && io->is_open)
+        io->ur_length = length;
+}
+
+void WriteUrParam(unsigned short p)
+{
+    if (io && io->is_open)
+        io->ur_param = p;
+}
+
+void Write256bData(const unsigned char *data, unsigned int datasize, unsigned int offset)
+{
+    unsigned int n, start;
+    unsigned char *cell;
+
+    if (!io || !io->is_open || io->ur_type != UR_TYPE_FLASH || io->ur_func != UR_FUNC_WRITE_S)
+        return;
+    start = (unsigned int)io->ur_param * HIDDEV_PAGE_SIZE + offset;
+    for (n = 0; n < 256 && offset + n < datasize && (cell = flash_at(start + n)); n++)
+        *cell &= data[offset + n];
+}
+
+/* Sum of the UrLength flash bytes from page UrParam on, low 16 bits. */
+unsigned short ReadUrChecksum(void)
+{
+    unsigned int n, sum = 0, start;
+    unsigned char *cell;
+
+    if (!io || !io->is_open)
+        return 0;
+    start = (unsigned int)io->ur_param * HIDDEV_PAGE_SIZE;
+    for (n = 0; n < io->ur_length && (cell = flash_at(start + n)); n++)
+        sum += *cell;
+    return (unsigned short)sum;
+}
