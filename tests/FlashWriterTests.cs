@@ -24,19 +24,6 @@ namespace Verification.Tests
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
         private readonly CPciMCppBridge board = new CPciMCppBridge();
 
-        /// <summary>
-        /// xunit runs shadow copies of the assemblies, where Mono looks for the HID stand-in:
-        /// put it beside FlashWriter's copy.
-        /// </summary>
-        static FlashWriterTests()
-        {
-            string shadow = Path.GetDirectoryName(typeof(DeviceHelper).Assembly.Location);
-            string output = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
-            if (shadow != output)
-                foreach (string lib in Directory.GetFiles(output, "libhid*.so"))
-                    File.Copy(lib, Path.Combine(shadow, Path.GetFileName(lib)), true);
-        }
-
         public FlashWriterTests()
         {
             board.PCI_Open(CPxiGuid.GUID_OF_LIBUSB, 30, 30, 8);
