@@ -1,7 +1,9 @@
 // Stand-in for the lost native half of CPciMCppBridge (006_part), the USB/I2C/SPI bridge to the
 // sensor board. No board is here: this half keeps the board's registers in memory, shared by
 // every bridge as they share one board, and answers image reads, bulk-out and vendor requests
-// with the lengths asked for. Register access needs an open bridge. Compiled into lanberen.
+// with the lengths asked for. Register access needs an open bridge. The board's sensor holds part
+// ID 0x7685 in registers 0x00 (low byte) and 0x01, the part the program and flash writer expect.
+// Compiled into lanberen.
 using System;
 using System.Collections.Generic;
 using TYEXLUSB;
@@ -16,7 +18,7 @@ namespace lanberen
     public partial class CPciMCppBridge
     {
         private const uint STATUS_SUCCESS = 0, STATUS_FAILED = 1;
-        private static readonly Dictionary<uint, uint> boardRegisters = new Dictionary<uint, uint>();
+        private static readonly Dictionary<uint, uint> boardRegisters = new Dictionary<uint, uint> { { 0x00, 0x85 }, { 0x01, 0x76 } };
         private bool isOpen;
         private uint slaveId;
 
