@@ -1,22 +1,12 @@
 using System.Windows;
 using System.Windows.Controls;
-using static Verification.Unlib;
-using LiveCharts;
-using LiveCharts.Wpf;
 using Verification.ViewModels;
 using Verification.Utilities;
 using Verification.Common;
 using Verification.Model;
-using RegTable;
-using Verification.Enums;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using static Verification.Enums.SMDRegTable;
-using static Verification.Enums.YBTRegTable;
-using static Verification.Utilities.LogHelper;
 using Verification.View;
-using RegTable.Model;
-using static SimpleDemo.Extension;
 
 namespace Verification
 {

@@ -1,18 +1,12 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using LiveCharts;
-using LiveCharts.Wpf;
 using Verification.ViewModels;
 using Verification.Utilities;
 using Verification.Common;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using static Verification.Enums.SVRegTable;
-using static Verification.Utilities.LogHelper;
 using Verification.View;
-using RegTable.Model;
-using static SimpleDemo.Extension;
 using System.Drawing;
 using System.Drawing.Imaging;
 using Brushes = System.Windows.Media.Brushes;

@@ -2,18 +2,12 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using LiveCharts;
-using LiveCharts.Wpf;
 using Verification.ViewModels;
 using Verification.Utilities;
 using Verification.Common;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using static Verification.Enums.KEYPOINTRegTable;
-using static Verification.Utilities.LogHelper;
 using Verification.View;
-using RegTable.Model;
-using static SimpleDemo.Extension;
 using System.Drawing;
 using System.Drawing.Imaging;
 using TheRFramework.Utilities;
@@ -22,9 +16,7 @@ using System.Windows.Interop;
 using Brushes = System.Windows.Media.Brushes;
 using Point = System.Drawing.Point;
 using Microsoft.Win32.SafeHandles;
-using Verification.Enums;
 
-using static Verification.View.Decoder;
 
 using System.Numerics;
 

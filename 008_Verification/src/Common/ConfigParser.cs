@@ -4,8 +4,8 @@ using System.Linq;
 using System.Xml;
 using System.IO;
 using System.Windows;
-using Verification.Global_Variables;
 using Verification.Model;
+using RegTable.Model;
 namespace Verification.Common
 {
     public class ConfigParser

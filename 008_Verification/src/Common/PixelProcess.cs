@@ -1,7 +1,5 @@
 using System;
 
-using PXIe_Device;
-using Reg_Table;
 using System.Windows;
 using System.Runtime.CompilerServices;
 

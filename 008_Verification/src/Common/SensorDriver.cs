@@ -1,4 +1,3 @@
-using DeviceWrapper;
 using lanberen;
 using System;
 using System.Collections.Generic;

@@ -4,12 +4,9 @@ using System.IO;
 using System.Windows;
 using System.Text.RegularExpressions;
 
-using Pxi_Pci_Wrapper;
 
 using WFMessageBox = System.Windows.Forms.MessageBox;
-using pxi_qspi = DeviceWrapperLib.Pxi;
 
-using Verification.AppDef;
 using Verification.Utilities;
 
 namespace Verification.Model

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Runtime.ConstrainedExecution;
 using Verification.ViewModels;
 using CommonTool;
-using DeviceWrapper;
 using System.Windows;
 using Verification.Common;
 using static Verification.Common.CommonDrawFunc;

@@ -1,4 +1,3 @@
-using LanbeRen;
 using System.Timers;
 using System.Windows;
 using Verification.Common;

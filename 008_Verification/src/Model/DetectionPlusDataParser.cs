@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Verification.ViewModels;
 using CommonTool;
-using DeviceWrapper;
 using System.Diagnostics;
 using System.Xml.Serialization;
 using System.Windows;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using LiveCharts.Helpers;
 using Verification.Common;
 using static Verification.Common.CommonDrawFunc;
 

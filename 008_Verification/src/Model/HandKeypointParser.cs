@@ -8,7 +8,6 @@ using Int32Rect = System.Windows.Int32Rect;
 using Point = System.Windows.Point;
 using Trace = System.Diagnostics.Trace;
 using static Verification.Common.CommonDrawFunc;
-using static Verification.Common.TP3MLModelcommonDefine;
 
 namespace Verification.Model
 {

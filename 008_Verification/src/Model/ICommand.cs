@@ -1,4 +1,3 @@
-using DeviceWrapper;
 using Verification.Common;
 using Verification.ViewModels;
 using System.Collections.Concurrent;

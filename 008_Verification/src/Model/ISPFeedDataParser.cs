@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LiveCharts.Helpers;
 using Verification.Common;
 using static Verification.Common.CommonDrawFunc;
 

@@ -1,4 +1,3 @@
-using Pxi_Pci_Wrapper;
 using lanberen;
 using System;
 using System.Collections.Generic;

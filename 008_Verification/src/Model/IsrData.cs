@@ -3,15 +3,10 @@ using Verification.ViewModels;
 using CommonTool;
 using System.Windows.Controls.Primitives;
 using System.Drawing.Imaging;
-using DeviceWrapper;
 using System.Collections.Concurrent;
 using Verification.Common;
 using System.Xml.Serialization;
 using System.Windows.Interop;
-using LiveCharts.Wpf.Charts.Base;
-using PostProcess;
-using LiveCharts.Definitions.Charts;
-using LiveCharts;
 
 namespace Verification.Model
 {

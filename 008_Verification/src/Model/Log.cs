@@ -1,4 +1,3 @@
-using DeviceWrapper;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -10,9 +9,6 @@ using System.Threading;
 using System.Windows;
 using Verification.Common;
 using Verification.ViewModels;
-using Segmentation;
-using SegmentationLib;
-using DeviceWrapperLib.DeviceDAO;
 
 
 namespace Verification.Model

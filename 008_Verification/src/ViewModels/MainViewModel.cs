@@ -8,11 +8,7 @@ using System.Windows.Forms;
 
 using TheRFramework.Utilities;
 
-using FlashWriter.Action;
-using FlashWriter.Flash;
-using FlashWriter.File;
 
-using pxi_qspi = DeviceWrapperLib.Pxi;
 
 using WFMessageBox = System.Windows.Forms.MessageBox;
 using WFDialogResult = System.Windows.Forms.DialogResult;
@@ -165,10 +161,10 @@ namespace Verification.ViewModels
         {
             using (var memoryStream = new System.IO.MemoryStream())
             {
-                new Verification.Common.EncoderApi().AESEncrypt(
+                new RegTable.Model.EncoderApi().AESEncrypt(
                     PSWD_TOOL_ENCRYPT_FILENAME,
                     PSWD_TOOL_DECRYPT_FILENAME,
-                    Verification.Common.EncoderApi.IVOption.IVOptionNoPadding);
+                    RegTable.Model.EncoderApi.IVOption.IVOptionNoPadding);
             }
         }
         /// <summary>
@@ -181,7 +177,7 @@ namespace Verification.ViewModels
             System.Xml.XmlDocument xmlDoc = null;
             using (var memoryStream = new System.IO.MemoryStream())
             {
-                new Verification.Common.EncoderApi().AESDecrypt(PSWD_TOOL_DECRYPT_FILENAME, memoryStream, ref xmlDoc, Verification.Common.EncoderApi.IVOption.IVOptionNoPadding);
+                new RegTable.Model.EncoderApi().AESDecrypt(PSWD_TOOL_DECRYPT_FILENAME, memoryStream, ref xmlDoc, RegTable.Model.EncoderApi.IVOption.IVOptionNoPadding);
                 xmlDoc.Save(PSWD_TOOL_ENCRYPT_FILENAME);
             }
         }

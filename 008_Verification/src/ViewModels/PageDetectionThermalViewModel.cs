@@ -7,7 +7,6 @@ using Verification.Common;
 using System.Windows;
 using System.Timers;
 using TheRFramework.Utilities;
-using Verification.Services;
 
 namespace Verification.ViewModels
 {

@@ -9,7 +9,6 @@ using System.Windows.Documents;
 using System.Windows.Media.Imaging;
 using Verification.Common;
 
-using TheRFramework.Toolkits.TheRFile;
 
 using System.Threading;
 

@@ -1,4 +1,3 @@
-using LiveCharts;
 using System;
 using System.Linq;
 using System.Threading;

@@ -1,7 +1,3 @@
-using LibCPlusPlus;
-using LiveCharts;
-using LiveCharts.Defaults;
-using LiveCharts.Wpf;
 using System;
 using System.IO;
 using System.Timers;

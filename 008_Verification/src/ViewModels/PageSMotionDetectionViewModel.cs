@@ -11,7 +11,6 @@ using Verification.Common;
 using Verification.Model;
 using Verification.View;
 using System.Windows.Controls;
-using Aptina.AR1335_Disp_REG;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Media3D;
@@ -19,14 +18,10 @@ using System.Windows.Media.Animation;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
-using LiveCharts.Wpf;
 
 
-using CommonTool.CSV;
-using FPGA050_addr;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using System.Runtime.CompilerServices;
-using DeviceWrapper;
 using System.CodeDom;
 
 namespace Verification.ViewModels

@@ -17,7 +17,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Win32;
 using System.Windows.Media.Media3D;
 using System.Windows.Media.Animation;
-using LiveCharts;
 using Verification.Common;
 using System.Windows.Forms;
 using System.Threading.Tasks;

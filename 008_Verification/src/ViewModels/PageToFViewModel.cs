@@ -10,7 +10,6 @@ using Verification.Common;
 using Verification.Model;
 
 using System.IO;
-using TheRFramework.Toolkits.TheRFile;
 
 namespace Verification.ViewModels
 {
