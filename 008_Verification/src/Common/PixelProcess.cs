@@ -792,5 +792,75 @@ namespace Verification.Common
             }
             return result;
         }
+
+        /// <summary>
+        /// Converts packed Cb Y Cr Y data (two pixels in four bytes, 2 bytes per pixel) into 3
+        /// bytes per pixel in B, G, R order, with the same factors and clamping as
+        /// YCb_YCr_8Bits_To_BGR_24Bits. Both pixels of a pair take the pair's Cb and Cr. Rows are
+        /// width * 2 bytes with no padding; an odd width is not handled.
+        /// </summary>
+        public unsafe void CbY_CrY_8Bits_To_BGR_24Bits(byte* pui8Input, byte* pui8Output)
+        {
+            byte* paucOutBuff = pui8Output;
+            for (int i = 0; i < width * height * 2; i += 4)
+            {
+                Double cb = pui8Input[i] - 128;
+                Double cr = pui8Input[i + 2] - 128;
+                for (int k = 1; k < 4; k += 2)
+                {
+                    Double y = pui8Input[i + k];
+                    *paucOutBuff++ = ClampToByte(y + 1.772 * cb);                      /*!< B */
+                    *paucOutBuff++ = ClampToByte(y - 0.34414 * cb - 0.71414 * cr);     /*!< G */
+                    *paucOutBuff++ = ClampToByte(y + 1.402 * cr);                      /*!< R */
+                }
+            }
+        }
+
+        /// <summary>
+        /// Demosaics an 8-bit Bayer frame whose even rows are B G B G and odd rows G R G R into 3
+        /// bytes per pixel in B, G, R order. Each missing colour is the mean of its nearest samples
+        /// in the row above, the same row and the row below; at the edges the row or column past the
+        /// border is mirrored back inside. Width and height must be at least 2.
+        /// </summary>
+        public unsafe void BG_GR_8Bits_To_BGR_24Bits_3Lines(byte* pui8Input, byte* pui8Output)
+        {
+            byte* paucOutBuff = pui8Output;
+            for (int y = 0; y < height; y++)
+            {
+                int up = (y == 0 ? 1 : y - 1) * width;
+                int down = (y == height - 1 ? height - 2 : y + 1) * width;
+                int row = y * width;
+                for (int x = 0; x < width; x++)
+                {
+                    int left = x == 0 ? 1 : x - 1;
+                    int right = x == width - 1 ? width - 2 : x + 1;
+                    int self = pui8Input[row + x];
+                    int cross = (pui8Input[up + x] + pui8Input[down + x] + pui8Input[row + left] + pui8Input[row + right]) / 4;
+                    int diagonal = (pui8Input[up + left] + pui8Input[up + right] + pui8Input[down + left] + pui8Input[down + right]) / 4;
+                    int across = (pui8Input[row + left] + pui8Input[row + right]) / 2;
+                    int vertical = (pui8Input[up + x] + pui8Input[down + x]) / 2;
+                    int b, g, r;
+                    if ((y & 1) == 0 && (x & 1) == 0)
+                    { b = self; g = cross; r = diagonal; }            /*!< B site */
+                    else if ((y & 1) == 0)
+                    { b = across; g = self; r = vertical; }           /*!< G site on a B row */
+                    else if ((x & 1) == 0)
+                    { b = vertical; g = self; r = across; }           /*!< G site on an R row */
+                    else
+                    { b = diagonal; g = cross; r = self; }            /*!< R site */
+                    *paucOutBuff++ = (byte)b;
+                    *paucOutBuff++ = (byte)g;
+                    *paucOutBuff++ = (byte)r;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Clamps to 0..255 and truncates, as the conversions above do.
+        /// </summary>
+        private static byte ClampToByte(Double v)
+        {
+            return v > 255 ? (byte)255 : v < 0 ? (byte)0 : (byte)v;
+        }
     }
 }
