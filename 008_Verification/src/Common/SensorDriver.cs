@@ -26,6 +26,14 @@ namespace Verification.Common
             platformGuid = CPxiGuid.GUID_OF_LIBUSB;
         }
         /// <summary>
+        /// Works over a bridge made elsewhere, such as the QSPI driver, which is a bridge itself.
+        /// </summary>
+        protected SensorDriver(CPciMCppBridge bridge)
+        {
+            pxiPciWrapper = bridge;
+            platformGuid = CPxiGuid.GUID_OF_LIBUSB;
+        }
+        /// <summary>
         /// Opens a new connection with the specified width, height, bpp, and interface ID.
         /// </summary>
         /// <param name="width">The width of the new connection.</param>
