@@ -191,7 +191,7 @@ namespace Verification.Model
                             Brush grayBrush = new SolidBrush(Col2);
                             Font drawFont = new Font("Sans Serif", frameItem[i].fontsize);
 
-                            redPen.Width = frameItem[i].Thickness;
+                            redPen.Width = (float)frameItem[i].Thickness;
                             // The rectangle is inset by half the pen width on each side, so the
                             // outer edge of the stroke lands on the box bounds.
                             System.Drawing.Rectangle rect = new System.Drawing.Rectangle((int)(ulx + redPen.Width / 2), (int)(uly + redPen.Width / 2), (int)(frameItem[i].Width - redPen.Width), (int)(frameItem[i].Height - redPen.Width));

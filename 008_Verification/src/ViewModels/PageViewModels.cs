@@ -31,7 +31,7 @@ namespace Verification.ViewModels
         private const string MCUFuncDisplayOn = "MCUFuncOn";
         private const string MCUMCUFuncDisplayOFF = "MCUFuncOFF";
         private ROMUpdateView romUpdateView = null;
-        public Privilege privilege = null;
+        public Privilege privilege = default;
 
         //Image Information
         public uint _sensor_hsize = 0;
@@ -140,7 +140,7 @@ namespace Verification.ViewModels
             Func<byte, byte> share_register_read = delegate (byte address)
             {
                 uint result = 0;
-                iodriver.Register_Read(address, out result);
+                iodriver.Register_Read(address, ref result);
                 return (byte)result;
             };
             Action<byte, byte> share_register_write = delegate (byte address, byte data)
@@ -344,7 +344,7 @@ namespace Verification.ViewModels
         {
             uint d = 0;
             iodriver.RegisterBankSwitch(0);
-            iodriver.Register_Read(0x7D, out d);
+            iodriver.Register_Read(0x7D, ref d);
             // Sets bit 6 (0x40) of bank 0 register 0x7D and keeps the other bits, so the chip uses
             // the HID path. The bank switch comes first because the read and write use whatever
             // bank is current.
@@ -376,7 +376,7 @@ namespace Verification.ViewModels
                             MessageBox.Show("0_CpuOn.asc missing!!");
                             return;
                         }
-                        List<string>[] list = _ascreader.LoadString(@"Asc\0_CpuOn.asc", out FileExist);
+                        List<string>[] list = _ascreader.LoadString(@"Asc\0_CpuOn.asc", ref FileExist);
                         ShareGetLock();
                         iodriver.LoadAscSetting(list);
                         ShareReleaseLock();
@@ -557,7 +557,7 @@ namespace Verification.ViewModels
         {
             uint val = 0;
             int chk = 0;
-            chk = iodriver.Register_Read(addr, out val);
+            chk = iodriver.Register_Read(addr, ref val);
             // A failed read returns 238 (0xEE) instead of 0, so callers cannot tell a failed read
             // from a register that really holds 0xEE. A failed firmware-version read therefore
             // shows up as "238.238".
@@ -1021,7 +1021,7 @@ namespace Verification.ViewModels
                         iodriver.Register_Sensor_Write(Register_Sensor_Bank, Register_Sensor_Addr, Register_Sensor_Data);
                         break;
                     case "sensorread":
-                        iodriver.Register_Sensor_Read(Register_Sensor_Bank, Register_Sensor_Addr, out _data_r);
+                        iodriver.Register_Sensor_Read(Register_Sensor_Bank, Register_Sensor_Addr, ref _data_r);
                         Register_Sensor_Data = _data_r;
                         break;
                     case "loadasc":
@@ -1030,7 +1030,7 @@ namespace Verification.ViewModels
                         {
                             AscReader _asctemp = new Verification.Model.AscReader();
                             bool result = false;
-                            List<string>[] list = _asctemp.LoadString(filename, out result);
+                            List<string>[] list = _asctemp.LoadString(filename, ref result);
                             int err = ShareLoadAscSetting(list);
                         }
                         break;
@@ -1099,7 +1099,7 @@ namespace Verification.ViewModels
                         iodriver.Register_Sensor2_Write(Register_Sensor2_Bank, Register_Sensor2_Addr, Register_Sensor2_Data);
                         break;
                     case "sensorread":
-                        iodriver.Register_Sensor2_Read(Register_Sensor2_Bank, Register_Sensor2_Addr, out _data_r);
+                        iodriver.Register_Sensor2_Read(Register_Sensor2_Bank, Register_Sensor2_Addr, ref _data_r);
                         Register_Sensor2_Data = _data_r;
                         break;
                     case "loadasc":
@@ -1108,7 +1108,7 @@ namespace Verification.ViewModels
                         {
                             AscReader _asctemp = new Verification.Model.AscReader();
                             bool result = false;
-                            List<string>[] list = _asctemp.LoadString(filename, out result);
+                            List<string>[] list = _asctemp.LoadString(filename, ref result);
                             int err = ShareLoadAscSetting(list);
                         }
                         break;
