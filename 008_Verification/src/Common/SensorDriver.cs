@@ -1,4 +1,3 @@
-using DeviceWrapper;
 using lanberen;
 using System;
 using System.Collections.Generic;
@@ -24,6 +23,14 @@ namespace Verification.Common
         public SensorDriver()
         {
             pxiPciWrapper = new CPciMCppBridge();
+            platformGuid = CPxiGuid.GUID_OF_LIBUSB;
+        }
+        /// <summary>
+        /// Works over a bridge made elsewhere, such as the QSPI driver, which is a bridge itself.
+        /// </summary>
+        protected SensorDriver(CPciMCppBridge bridge)
+        {
+            pxiPciWrapper = bridge;
             platformGuid = CPxiGuid.GUID_OF_LIBUSB;
         }
         /// <summary>
