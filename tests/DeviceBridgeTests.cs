@@ -7,6 +7,13 @@ using Xunit;
 
 namespace Verification.Tests
 {
+    /// <summary>
+    /// Tests that drive the board every bridge shares run one at a time.
+    /// </summary>
+    [CollectionDefinition("Board")]
+    public class BoardCollection { }
+
+    [Collection("Board")]
     public class DeviceBridgeTests
     {
         [Fact]
