@@ -101,12 +101,15 @@ namespace Verification.ViewModels
             ImageWidth = _show_width;
 
             wb_parallel = new WriteableBitmap(_ori_width, _ori_height, 96, 96, PixelFormats.Bgr24, null);
-            // Slots start null; the ten crop bitmaps are filled later through ref by
-            // fillparalleldraw.
+            // Ten blank 96x96 crop slots: each report clears them with fillparalleldraw, and
+            // fillcroped_rect replaces a slot through ref with its object's crop.
             _parallel_a = new ImageSource[10];
             wb_parallel_a = new WriteableBitmap[10];
             for (int i = 0; i < _parallel_a.Length; i++)
+            {
+                wb_parallel_a[i] = new WriteableBitmap(96, 96, 96, 96, PixelFormats.Bgr24, null);
                 Parallel_A[i] = wb_parallel_a[i];
+            }
 
             Parallel = wb_parallel;
 

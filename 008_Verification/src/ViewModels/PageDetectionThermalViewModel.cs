@@ -251,8 +251,8 @@ namespace Verification.ViewModels
 
                         // The temperature arrives in hundredths of a degree and is divided by 100
                         // below. For example, 3650 is shown as "36.50".
-                        _ForHeadTemp = (float)val[0] + (float)(val[1] << 8) + (val[2] << 8) + (val[3] << 24); // int 4byte
-                        _ForHeadTempFlag = (UInt32)(val[4] + (val[5] << 8) + (val[6] << 8) + (val[7] << 24)); // int 4byte 無號數
+                        _ForHeadTemp = (float)val[0] + (float)(val[1] << 8) + (val[2] << 16) + (val[3] << 24); // int 4byte
+                        _ForHeadTempFlag = (UInt32)(val[4] + (val[5] << 8) + (val[6] << 16) + (val[7] << 24)); // int 4byte 無號數
                         _ForHeadTemp = _ForHeadTemp/100;
                         // 修改格式，不然前面會有亂碼
                         ForHeadTemp = _ForHeadTemp.ToString("F2");
@@ -260,8 +260,8 @@ namespace Verification.ViewModels
                         ForHeadFlag = _ForHeadTempFlag.ToString("D4");
 
                         //align with TempPointX Y
-                        _ForHeadTempPointX = (UInt32)(val[8] + (val[9] << 8) + (val[10] << 8) + (val[11] << 24)); // int 4byte 無號數
-                        _ForHeadTempPointY = (UInt32)(val[12] + (val[13] << 8) + (val[14] << 8) + (val[15] << 24)); // int 4byte 無號數
+                        _ForHeadTempPointX = (UInt32)(val[8] + (val[9] << 8) + (val[10] << 16) + (val[11] << 24)); // int 4byte 無號數
+                        _ForHeadTempPointY = (UInt32)(val[12] + (val[13] << 8) + (val[14] << 16) + (val[15] << 24)); // int 4byte 無號數
 
                         // The point is drawn only when the flag is 1. Any other value clears the
                         // overlay.

@@ -143,7 +143,7 @@ namespace Verification.ViewModels
                                 else
                                 {
                                     _pageshare.CloseDevice(type);
-                                    interfaceselect(MENU_SELECT[_LIST_FX3]?"spi":"i2c"); //selection not change
+                                    interfaceselect(MENU_SELECT[PageViewModels._menu_select_spi]?"spi":"i2c"); //selection not change
                                     _pageshare.OpenDevice(type, 1, 1, 8);
                                     if (_pageshare.GetDevicePartID().ToString("X4") == "7685")
                                     {

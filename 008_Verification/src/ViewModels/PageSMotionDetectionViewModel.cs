@@ -179,11 +179,9 @@ namespace Verification.ViewModels
             }
             else
             {
-                // Both operands are int, so the division truncates before the float is assigned:
-                // 1280 gives s = 2 and a 640 display width, but 800 gives s = 1 and no shrink.
-                // Widths 321 to 639 give s = 0, and the casts below turn the resulting infinity
-                // into an undefined int.
-                float s = _ori_width / 640;
+                // Wider sources are scaled to a 640 display width: 1280 gives s = 2, 800 gives
+                // s = 1.25, and 400 gives s = 0.625.
+                float s = _ori_width / 640f;
                 _show_width = (int)(_ori_width / s);
                 _show_height = (int)(_ori_height / s);
             }
