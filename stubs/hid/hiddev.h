@@ -8,6 +8,7 @@
 #define HIDDEV_PID 0x7685
 #define HIDDEV_PAGE_SIZE 2048
 #define HIDDEV_PAGES 8192
+#define HIDDEV_OUTPUT_SIZE 0x10000
 
 struct hid_device_ {
     int is_open;
@@ -16,6 +17,9 @@ struct hid_device_ {
     unsigned char ur_type, ur_func;                          /* Ur transfer registers */
     unsigned int ur_length;
     unsigned short ur_param;                                 /* start page of a flash write */
+    unsigned short sensor_registers[0x10000];                /* the image sensor behind the chip */
+    unsigned char output[HIDDEV_OUTPUT_SIZE];                /* result SRAM of the chip's events */
+    unsigned int output_length;                              /* no firmware runs here: stays 0 */
 };
 
 #endif
