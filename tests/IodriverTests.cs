@@ -79,7 +79,7 @@ namespace Verification.Tests
         }
 
         [Fact]
-        public void Fx3RegistersBanksAndSensorRegisters()
+        public async Task Fx3RegistersBanksAndSensorRegisters()
         {
             Iodriver io = Open("fx3");
             Assert.Equal(1u, io._IsOpened);
@@ -104,7 +104,7 @@ namespace Verification.Tests
                 Assert.Equal(0, io.Register_Sensor2_Read(0, 0x12, ref value));
                 Assert.Equal(0u, value);
                 stop.Cancel();
-                firmware.Wait();
+                await firmware;
             }
             Assert.Equal(0x34u, sensor[0x3 | 0x12 << 8]);
 
