@@ -113,6 +113,7 @@ namespace Verification.Model
             {
                 for (int i = 0; i < input.Length; i++)
                     input[i] = (byte)data[i + datalen];
+                mapIndex = input;
                 // The post-processing call is skipped when no person is reported. totalnum is set
                 // to 0, so no log rows are produced.
                 if (inputnum != 0)
