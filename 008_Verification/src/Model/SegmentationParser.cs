@@ -38,8 +38,8 @@ namespace Verification.Model
             int i = 0;
             int j = 0;
 
-            // The mask index is logged as rows of 40 cells; a remainder of less than 40 is
-            // dropped. mapIndex must be set before logging.
+            // The mask SaveData expanded is logged as rows of 40 cells; a remainder of less than 40
+            // is dropped.
             int height = mapIndex.Length / 40;
 
             string _procmode = prefix;
@@ -103,6 +103,7 @@ namespace Verification.Model
                     imgIndex++;
                 }
             }
+            mapIndex = bordergen;
             if (_algo != null)
             {
                 try
