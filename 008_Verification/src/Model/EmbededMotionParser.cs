@@ -63,7 +63,6 @@ namespace Verification.Model
         {
             int i = 0;
             int offset = 0;
-            int objcnt = 0;
 
             int flag = 0;
             int cnt = 0;
@@ -158,8 +157,8 @@ namespace Verification.Model
                 obj.Add(tempcoord);
             }
 
-            // objcnt is never updated, so this always returns 0; the box count is obj.Count.
-            return objcnt;
+            // Nonzero when the frame carried a map: the caller logs the frame, whose log is the map.
+            return flag;
         }
 
         /// <summary>
