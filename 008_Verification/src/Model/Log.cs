@@ -115,6 +115,7 @@ namespace Verification.Model
 
 
 
+                        attribute = "";
                         status = item.ExecuteStringAttribute(ref attribute);
                         switch (status)
                         {
