@@ -653,7 +653,7 @@ namespace Verification.Model
                         DataToDraw dataToDraw = new DataToDraw();
 
                         ret_flag = _dataReader.GetDataDescription(0x02, ref pipe_data_description);
-                        if (ret_flag < 0)
+                        if (ret_flag >= 0)
                         {
                             data_jpeg = new uint[pipe_data_description.totalLength];
                             ret_flag = _dataReader.GetReportData(pipe_data_description, (event_tmp & 0xbf), ref data_jpeg);
