@@ -17,6 +17,7 @@ struct hid_device_ {
     unsigned char ur_type, ur_func;                          /* Ur transfer registers */
     unsigned int ur_length;
     unsigned short ur_param;                                 /* start page of a flash write */
+    unsigned int ur_sum;                                     /* bytes of other uploads, summed */
     unsigned short sensor_registers[0x10000];                /* the image sensor behind the chip */
     unsigned char output[HIDDEV_OUTPUT_SIZE];                /* result SRAM of the chip's events */
     unsigned int output_length;                              /* no firmware runs here: stays 0 */

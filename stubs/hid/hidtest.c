@@ -2,7 +2,8 @@
  * register, flash and result access on the device handed in by SetI2cIoHandle (see hiddev.h).
  * A flash write runs between UrFunc WRITE_S and WRITE_E with UrType FLASH: each Write256bData
  * programs up to 256 bytes of the data at its offset from page UrParam on; as in NOR flash,
- * programming only clears bits. */
+ * programming only clears bits. Uploads of the other types (firmware, coefficients, tables) are
+ * taken in and summed for their checksum. */
 #include "hiddev.h"
 
 #define UR_TYPE_FLASH 0x01
@@ -50,6 +51,8 @@ void WriteUrFunc(unsigned char f)
 {
     if (io && io->is_open)
         io->ur_func = f;
+    if (io && io->is_open && f == UR_FUNC_WRITE_S)
+        io->ur_sum = 0;
 }
 
 void WriteUrLength(unsigned int length)
@@ -69,14 +72,20 @@ void Write256bData(const unsigned char *data, unsigned int datasize, unsigned in
     unsigned int n, start;
     unsigned char *cell;
 
-    if (!io || !io->is_open || io->ur_type != UR_TYPE_FLASH || io->ur_func != UR_FUNC_WRITE_S)
+    if (!io || !io->is_open || io->ur_func != UR_FUNC_WRITE_S)
         return;
+    if (io->ur_type != UR_TYPE_FLASH) {
+        for (n = 0; n < 256 && offset + n < datasize; n++)
+            io->ur_sum += data[offset + n];
+        return;
+    }
     start = (unsigned int)io->ur_param * HIDDEV_PAGE_SIZE + offset;
     for (n = 0; n < 256 && offset + n < datasize && (cell = flash_at(start + n)); n++)
         *cell &= data[offset + n];
 }
 
-/* Sum of the UrLength flash bytes from page UrParam on, low 16 bits. */
+/* Sum of the UrLength flash bytes from page UrParam on, or of the bytes of another upload, low
+ * 16 bits. */
 unsigned short ReadUrChecksum(void)
 {
     unsigned int n, sum = 0, start;
@@ -84,6 +93,8 @@ unsigned short ReadUrChecksum(void)
 
     if (!io || !io->is_open)
         return 0;
+    if (io->ur_type != UR_TYPE_FLASH)
+        return (unsigned short)io->ur_sum;
     start = (unsigned int)io->ur_param * HIDDEV_PAGE_SIZE;
     for (n = 0; n < io->ur_length && (cell = flash_at(start + n)); n++)
         sum += *cell;
