@@ -775,6 +775,7 @@ namespace Verification.Model
                             {
                                 DataDescription description = new DataDescription();
                                 _dataReader.GetDataDescription(downloadRDYinfo, ref description);
+                                subeventflag = (int)description.dataformat;
                                 // 0 and 0xffffffff are treated as no valid report, so no buffer is
                                 // allocated. With 0xffffffff the uint array would be far too
                                 // large.
@@ -884,8 +885,7 @@ namespace Verification.Model
                         parserData._parallelrgbarray = new byte[(_share.GetDriverHeight() * _share.GetDriverWidth() * 3)];
 
                     parserData._Eventflag = eventflag;
-                    // subeventflag is never changed from 0 here, so the data-output case always
-                    // reaches the detection default in mldataoutput.
+                    // The report's data format (MLDataFormat) picks the parser in mldataoutput.
                     parserData._SubEventflag = subeventflag;
                     this._ParserQueue.Enqueue(parserData);
 
