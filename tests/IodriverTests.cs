@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using System.Threading.Tasks;
 using CSScriptLib;
 using lanberen;
 using Verification.Common;
@@ -60,9 +59,10 @@ namespace Verification.Tests
         /// it moves a value between 0x26/0x25 and the sensor register whose address bytes are in
         /// 0x23 (low) and 0x24, then clears the trigger.
         /// </summary>
-        private Task SensorFirmware(Dictionary<uint, uint> sensor, CancellationToken stop)
+        private Thread SensorFirmware(Dictionary<uint, uint> sensor, CancellationToken stop)
         {
-            return Task.Run(() =>
+            // A thread of its own: the pool may be busy with other tests past the driver's wait.
+            var thread = new Thread(() =>
             {
                 while (!stop.IsCancellationRequested)
                 {
@@ -75,11 +75,13 @@ namespace Verification.Tests
                         Board(0x20, 0);
                     Thread.Sleep(1);
                 }
-            });
+            }) { IsBackground = true };
+            thread.Start();
+            return thread;
         }
 
         [Fact]
-        public async Task Fx3RegistersBanksAndSensorRegisters()
+        public void Fx3RegistersBanksAndSensorRegisters()
         {
             Iodriver io = Open("fx3");
             Assert.Equal(1u, io._IsOpened);
@@ -93,7 +95,7 @@ namespace Verification.Tests
             var sensor = new Dictionary<uint, uint>();
             using (var stop = new CancellationTokenSource())
             {
-                Task firmware = SensorFirmware(sensor, stop.Token);
+                Thread firmware = SensorFirmware(sensor, stop.Token);
                 Assert.Equal(0, io.Register_Sensor_Write(3, 0x12, 0x34));
                 Assert.Equal(0, io.Register_Sensor_Read(3, 0x12, ref value));
                 Assert.Equal(0x34u, value);
@@ -104,7 +106,7 @@ namespace Verification.Tests
                 Assert.Equal(0, io.Register_Sensor2_Read(0, 0x12, ref value));
                 Assert.Equal(0u, value);
                 stop.Cancel();
-                await firmware;
+                firmware.Join();
             }
             Assert.Equal(0x34u, sensor[0x3 | 0x12 << 8]);
 

@@ -193,7 +193,8 @@ namespace Verification.Tests
             rate.Dispose();
 
             Assert.Equal("Frame Rate: " + 3.0.ToString("F1") + " ,Report Rate: " + 1.0.ToString("F1") + " ,TimeElaps :1", texts[0]);
-            Assert.Equal("Frame Rate: " + 2.0.ToString("F1") + " ,Report Rate: " + 0.0.ToString("F1") + " ,TimeElaps :2", texts[1]);
+            // Then rates over the measured interval (timer-dependent), from counts reset at each tick.
+            Assert.EndsWith(" ,Report Rate: " + 0.0.ToString("F1") + " ,TimeElaps :2", texts[1]);
         }
     }
 }
