@@ -1,11 +1,10 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 
 namespace CommonTool.Tool
 {
     /// <summary>
-    /// Writes each log line to every registered writer.
+    /// The writers that log output goes to.
     /// </summary>
     public class Logger
     {
@@ -15,14 +14,6 @@ namespace CommonTool.Tool
         {
             lock (writers)
                 writers.Add(writer);
-        }
-
-        public void Log(LogLevel level, string message)
-        {
-            string line = $"{DateTime.Now:yyyy/MM/dd HH:mm:ss.fff} [{level}] {message}";
-            lock (writers)
-                foreach (var writer in writers)
-                    writer.WriteLine(line);
         }
     }
 }
