@@ -1,8 +1,10 @@
 // Stand-in for the lost native half of CPciMCppBridge (006_part), the USB/I2C/SPI bridge to the
 // sensor board. No board is here: this half keeps the board's registers in memory, shared by
 // every bridge as they share one board, and answers image reads, bulk-out and vendor requests
-// with the lengths asked for. Register access needs an open bridge. The board's sensor holds part
-// ID 0x7685 in registers 0x00 (low byte) and 0x01, the part the program and flash writer expect.
+// with the lengths asked for. Register access needs an open bridge. Register 0x7F selects the
+// bank that the other registers of a transfer belong to, and reads the same in every bank. The
+// board's sensor holds part ID 0x7685 in bank 0 registers 0x00 (low byte) and 0x01, the part the
+// program and flash writer expect.
 // Compiled into lanberen.
 using System;
 using System.Collections.Generic;
@@ -18,7 +20,10 @@ namespace lanberen
     public partial class CPciMCppBridge
     {
         private const uint STATUS_SUCCESS = 0, STATUS_FAILED = 1;
+        private const uint BANK_REGISTER = 0x7F;
+        // Keyed by bank << 16 | address.
         private static readonly Dictionary<uint, uint> boardRegisters = new Dictionary<uint, uint> { { 0x00, 0x85 }, { 0x01, 0x76 } };
+        private static uint bank;
         private bool isOpen;
         private uint slaveId;
 
@@ -114,7 +119,9 @@ namespace lanberen
                 Array.Clear(pui32Data, 0, pui32Data.Length);
                 for (uint n = 0; n < ui32DataLength; n++)
                 {
-                    boardRegisters.TryGetValue(ui32Address + n, out uint value);
+                    uint value = bank;
+                    if (ui32Address + n != BANK_REGISTER)
+                        boardRegisters.TryGetValue(bank << 16 | ui32Address + n, out value);
                     pui32Data[n / 4] |= (value & 0xFF) << (int)(8 * (n % 4));
                 }
             }
@@ -129,8 +136,15 @@ namespace lanberen
                 return STATUS_FAILED;
             lock (boardRegisters)
             {
+                uint transferBank = bank;
                 for (uint n = 0; n < ui32DataLength; n++)
-                    boardRegisters[ui32Address + n] = (pui32Data[n / 4] >> (int)(8 * (n % 4))) & 0xFF;
+                {
+                    uint value = (pui32Data[n / 4] >> (int)(8 * (n % 4))) & 0xFF;
+                    if (ui32Address + n == BANK_REGISTER)
+                        bank = value;
+                    else
+                        boardRegisters[transferBank << 16 | ui32Address + n] = value;
+                }
             }
             ui32Done = ui32DataLength;
             return STATUS_SUCCESS;

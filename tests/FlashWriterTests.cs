@@ -31,6 +31,8 @@ namespace Verification.Tests
 
         public void Dispose()
         {
+            // The board's own ID back, where a test set another on purpose.
+            SetHwId(0x7685);
             board.PCI_Close();
             Directory.Delete(dir, true);
         }
@@ -48,9 +50,16 @@ namespace Verification.Tests
             board.WriteRegisterViaI2C(address, ref value, 1, ref done);
         }
 
-        /// <summary>The chip ID FlashDrv.CheckHWID reads from registers 0 (low) and 1 (high).</summary>
+        private uint[] ReadBank(uint bank, params uint[] addresses)
+        {
+            WriteBoard(0x7F, bank);
+            return addresses.Select(ReadBoard).ToArray();
+        }
+
+        /// <summary>The chip ID FlashDrv.CheckHWID reads from bank 0 registers 0 (low) and 1 (high).</summary>
         private void SetHwId(uint id)
         {
+            WriteBoard(0x7F, 0);
             WriteBoard(0x00, id & 0xFF);
             WriteBoard(0x01, id >> 8);
         }
@@ -111,7 +120,9 @@ namespace Verification.Tests
         public void ProgramOverUsbErasesTheCoveredPagesThenWritesThem()
         {
             SetHwId(0x7680);
+            WriteBoard(0x7F, 6);
             WriteBoard(0x74, 0xA5);
+            WriteBoard(0x7F, 0x0F);
             WriteBoard(0x3F, 0xEE);
 
             var log = RunUsb(Program(0x1FE, Bin(2 * 2048 + 1)));
@@ -124,15 +135,18 @@ namespace Verification.Tests
                 "PASS (0x00000000)",
             }, log.lines);
             // Last page 0x200 programmed from bank 4 and the command left IDLE; the glitch
-            // setting cleared; the zero padding of the last page streamed through bank 0x0F.
-            Assert.Equal(new uint[] { 4, 0x00, 0x00, 0x02, 0x00, 0x00 },
-                new uint[] { 0x7F, 0x00, 0x01, 0x0A, 0x74, 0x3F }.Select(ReadBoard));
+            // setting of bank 6 cleared; the zero padding of the last page streamed through bank 0x0F.
+            Assert.Equal(4u, ReadBoard(0x7F));
+            Assert.Equal(new uint[] { 0x00, 0x00, 0x02 }, ReadBank(4, 0x00, 0x01, 0x0A));
+            Assert.Equal(new uint[] { 0x00 }, ReadBank(6, 0x74));
+            Assert.Equal(new uint[] { 0x00 }, ReadBank(0x0F, 0x3F));
         }
 
         [Fact]
         public void AWrongHardwareIdOrDeviceStopsBeforeAnyWrite()
         {
             SetHwId(0x1234);
+            WriteBoard(0x7F, 6);
             WriteBoard(0x74, 0xA5);
             string bin = Bin(100);
 
@@ -140,7 +154,7 @@ namespace Verification.Tests
             Assert.Equal(new[] { "FAIL (0x00820000)" }, usb.lines);
             Assert.Equal("|ERR CheckHWID ", usb.errMsg);
             Assert.Equal(0u, ReadBoard(0x7F));
-            Assert.Equal(0xA5u, ReadBoard(0x74));
+            Assert.Equal(new uint[] { 0xA5 }, ReadBank(6, 0x74));
 
             var hid = RunHid(Program(0, bin), "7686");
             Assert.Equal(new[] { "FAIL (0x00200000)" }, hid.lines);
@@ -148,22 +162,33 @@ namespace Verification.Tests
         }
 
         [Fact]
-        public void PageEraseAndMassEraseOverUsb()
+        public void PageEraseThenMassEraseOverUsbAndTheProgramStillFindsThePart()
         {
-            SetHwId(0x7685);
             var pages = new FlashParam { toDo = FlashParam.TO_DO_ERASE_SINGLE };
             pages.AddErasePages(3);
             pages.AddErasePages(0x105);
 
             var log = RunUsb(pages);
             Assert.Equal(new[] { "Erasing page 3 - 50 %", "Erasing page 261 - 100 %", "PASS (0x00000000)" }, log.lines.Skip(1));
-            Assert.Equal(new uint[] { 4, 0x00, 0x05, 0x01 }, new uint[] { 0x7F, 0x00, 0x01, 0x0A }.Select(ReadBoard));
+            Assert.Equal(4u, ReadBoard(0x7F));
+            Assert.Equal(new uint[] { 0x00, 0x05, 0x01 }, ReadBank(4, 0x00, 0x01, 0x0A));
 
-            SetHwId(0x7685);
             WriteBoard(0x05, 0);
             var mass = RunUsb(new FlashParam { toDo = FlashParam.TO_DO_ERASE_MASS });
             Assert.Equal("PASS (0x00000000)", mass.lines.Last());
-            Assert.Equal(new uint[] { 4, 0x00, 0x00, 199 }, new uint[] { 0x7F, 0x00, 0x01, 0x05 }.Select(ReadBoard));
+            Assert.Equal(4u, ReadBoard(0x7F));
+            Assert.Equal(new uint[] { 0x00, 0x00, 199 }, ReadBank(4, 0x00, 0x01, 0x05));
+
+            // 008 powers the chip on with its script, then reads the part ID from bank 0.
+            var io = new Verification.Model.Iodriver();
+            Assert.Equal(0, io.DeviceOpen("fx3", 640, 480, 16, 0, 0x33));
+            bool parsed = false;
+            io.LoadAscSetting(new Verification.Model.AscReader().LoadString(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Asc", "0_CpuOn.asc"), ref parsed));
+            uint low = 0, high = 0;
+            io.Register_Read(0x00, ref low);
+            io.Register_Read(0x01, ref high);
+            io.DeviceClose("fx3");
+            Assert.Equal(0x7685u, low | high << 8);
         }
 
         [Fact]
@@ -228,14 +253,13 @@ namespace Verification.Tests
             Assert.True(parseOk);
             Assert.Equal(0, vm.AscStringListToFlashFunc(rows, ref codes));
 
-            SetHwId(0x7685);
             var param = new FlashParam { toDo = FlashParam.TO_DO_ERASE_MASS };
             param.ReplaceInitialCommands(codes);
             var watch = Stopwatch.StartNew();
             var log = RunUsb(param);
 
             Assert.Equal(new[] { "\n0B 5A\nDL 0x0120\n4F 33", "PASS (0x00000000)" }, log.lines);
-            Assert.Equal(new uint[] { 0x5A, 0x33 }, new uint[] { 0x0B, 0x4F }.Select(ReadBoard));
+            Assert.Equal(new uint[] { 0x5A, 0x33 }, ReadBank(0, 0x0B, 0x4F));
             // 500 ms after the port opens, the 0x120 ms delay row, 150 ms for the mass erase.
             Assert.InRange(watch.ElapsedMilliseconds, 500 + 0x120 + 150, 30000);
         }

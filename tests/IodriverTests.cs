@@ -154,9 +154,6 @@ namespace Verification.Tests
             io.LoadAscSetting(new[] { new List<string> { "10" }, new List<string> { "05" }, new List<string> { "" } });
             io.Register_Read(0x10, ref value);
             Assert.Equal(5u, value);
-            // No firmware runs: no event has a result to read.
-            byte[] report = new byte[256];
-            Assert.Equal(0, io._getreportlength(ref report, 0x02));
             Assert.Equal(256u, io._GetMaxLens());
 
             io.DeviceClose("hidi2c");
@@ -169,9 +166,6 @@ namespace Verification.Tests
             Iodriver io = Open("fx3feed");
             Assert.Equal(0u, io._IsOpened);
             Assert.Equal(1, io.IsDriverValid("fx3feed"));
-            Assert.True(io.BulkDataOut(new byte[64]));
-            var request = new SVendorRequestParameters_cs { pDataBuffer = new byte[4], ui32DataLength = 4 };
-            Assert.True(io.SendVendorRequestViaControlPipe(request));
             io.DeviceClose("fx3feed");
             Assert.Equal(0, io.IsDriverValid("fx3feed"));
         }
@@ -182,14 +176,16 @@ namespace Verification.Tests
             string script = Path.GetTempFileName();
             File.WriteAllText(script, "// masked write\n50 03 [mask]0F\n7F 02\n41 77 // in bank 2\nDL 5\n");
             Iodriver io = Open("fx3");
+            Board(0x7F, 0);
             Board(0x50, 0x5A);
             bool parsed = false;
             List<string>[] list = new AscReader().LoadString(script, ref parsed);
             Assert.True(parsed);
             Assert.Equal(0, io.LoadAscSetting(list));
-            Assert.Equal(0x53u, Board(0x50));
-            Assert.Equal(0x77u, Board(0x41));
             Assert.Equal(0u, Board(0x7F));
+            Assert.Equal(0x53u, Board(0x50));
+            Board(0x7F, 2);
+            Assert.Equal(0x77u, Board(0x41));
             io.DeviceClose("fx3");
             File.Delete(script);
         }

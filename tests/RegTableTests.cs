@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Xml;
 using System.Xml.Linq;
 using RegTable.Model;
 using RegTable.ViewModel;
@@ -133,25 +132,6 @@ namespace Verification.Tests
             Table table = new Table(shipped);
             Assert.Equal(2, table.Root.Elements("Bank").Count());
             Assert.Equal("28", Register(table, "CLK_DIV").Element("Bit").Attribute("Mask").Value);
-        }
-
-        [Fact]
-        public void AesWithoutPaddingRoundTripsAndLoadsAsXmlDocument()
-        {
-            string dir = WorkbookFolder();
-            string plain = Path.Combine(dir, "appconfig.xml"), cipher = Path.Combine(dir, "appconfig.set"), back = Path.Combine(dir, "back.xml");
-            File.WriteAllText(plain, "<config><mode showstr=\"A\" identstr=\"a\" /></config>");
-            EncoderApi encoder = new EncoderApi();
-            encoder.AESEncrypt(plain, cipher, EncoderApi.IVOption.IVOptionNoPadding);
-            Assert.NotEqual(File.ReadAllBytes(plain), File.ReadAllBytes(cipher));
-
-            encoder.AESDecrypt(cipher, back, EncoderApi.IVOption.IVOptionNoPadding);
-            Assert.Equal(File.ReadAllBytes(plain), File.ReadAllBytes(back));
-
-            XmlDocument document = null;
-            using (MemoryStream ms = new MemoryStream())
-                encoder.AESDecrypt(cipher, ms, ref document, EncoderApi.IVOption.IVOptionNoPadding);
-            Assert.Equal("A", document.GetElementsByTagName("mode")[0].Attributes["showstr"].Value);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Verification.Common
         public Visibility f5_component_visibility = Visibility.Collapsed;
         public string f3_str;
         public string f4_str;
-        public string f5_str;
+        public string f5_str = "PD/FD Mode";
         /// <summary>
         /// The mode name in lower case, used to name the log.
         /// </summary>

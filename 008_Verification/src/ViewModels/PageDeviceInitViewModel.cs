@@ -36,7 +36,7 @@ namespace Verification.ViewModels
         private string _HIDOpen = "Open";
         private string _QSPIOpen = "Open";
         private bool _MenuSelectEnable = true;
-        private bool[] _Buttons_Enabled = { true, true, true, true};
+        private bool[] _Buttons_Enabled = { true, true, true, true, true };
         private string _Process_Status_Str = "";//設備初始化時，訊息顯示
         private string[] _button_str = { "FX3", "SensorFX3", "HID", "ReadPartID", "QSPI" };
         private Visibility[] _button_visibility = new Visibility[5];
@@ -266,15 +266,13 @@ namespace Verification.ViewModels
                   if (FX3Open == "Opened") 
                   {
                     Buttons_Enabled[_LIST_HID] = false;
-                    // Buttons_Enabled has four entries. Index 4 (QSPI) is never set here, and only
-                    // index 3 (ReadPartID) is reached.
-                    Buttons_Enabled[_LIST_READPARTID] = false;
+                    Buttons_Enabled[_LIST_QSPI] = false;
                     Buttons_Enabled = Buttons_Enabled;
                   }
                   else 
                   {
                     Buttons_Enabled[_LIST_HID] = true;
-                    Buttons_Enabled[_LIST_READPARTID] = true;
+                    Buttons_Enabled[_LIST_QSPI] = true;
                     Buttons_Enabled = Buttons_Enabled;
                   }
             }
@@ -291,13 +289,13 @@ namespace Verification.ViewModels
                   if (HIDOpen == "Opened")
                   {
                     Buttons_Enabled[_LIST_FX3] = false;
-                    Buttons_Enabled[_LIST_READPARTID] = false;
+                    Buttons_Enabled[_LIST_QSPI] = false;
                     Buttons_Enabled = Buttons_Enabled;
                   }
                   else
                   {
                     Buttons_Enabled[_LIST_FX3] = true;
-                    Buttons_Enabled[_LIST_READPARTID] = true;
+                    Buttons_Enabled[_LIST_QSPI] = true;
                     Buttons_Enabled = Buttons_Enabled;
                   }
             }

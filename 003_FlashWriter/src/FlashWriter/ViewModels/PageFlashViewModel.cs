@@ -349,6 +349,11 @@ namespace FlashWriter.ViewModels
                         control.AbortThread();
                         TerminalUIUpdate();
                     }
+                    if (control_hidi2c != null)
+                    {
+                        control_hidi2c.AbortThread();
+                        TerminalUIUpdate();
+                    }
                     break;
 
                 case "forcestop":
@@ -359,6 +364,11 @@ namespace FlashWriter.ViewModels
                         if (control != null)
                         {
                             control.AbortThread();
+                            TerminalUIUpdate();
+                        }
+                        if (control_hidi2c != null)
+                        {
+                            control_hidi2c.AbortThread();
                             TerminalUIUpdate();
                         }
                     }
@@ -591,14 +601,14 @@ namespace FlashWriter.ViewModels
         }
 
         /// <summary>
-        /// Returns the view to idle and drops the ModelControl reference; control_hidi2c is not
-        /// cleared here.
+        /// Returns the view to idle and drops the ModelControl and ModelControl_HIDI2C references.
         /// </summary>
         private void TerminalUIUpdate()
         {
             BindProcessing = "0";
             BindStartButtonText = "Start Download";
             control = null;
+            control_hidi2c = null;
             param = null;
         }
 
