@@ -73,6 +73,35 @@ namespace Verification.Tests
             Assert.Equal(Tuple.Create((byte)0x7F, (byte)0x00), Assert.Single(param));
         }
 
+        /// <summary>
+        /// The script MainViewModel.SetPageses names for each mode it opens a page for (or the
+        /// page itself, where SetPageses names none), with the variants the pages switch to.
+        /// </summary>
+        private static readonly Dictionary<string, string> modeScripts = new Dictionary<string, string>
+        {
+            ["ppg"] = "PPG", ["faceid"] = "FaceID", ["hwtest"] = "Detection,ResetProcess", ["thermal+detection"] = "Thermal+Detection",
+            ["classify"] = "Classify", ["ispfeed"] = "FeedImage", ["tof"] = "ToF", ["tof_continue"] = "Detection",
+            ["tof_objsize"] = "ToF_ObjSize", ["addml"] = "ADDML", ["facekeypoint"] = "FaceKeyPoint,FaceKeyPoint_fx3",
+            ["handkeypoint"] = "HandKeyPoint,HandKeyPoint_fx3", ["smotion+jpeg+detection+woi"] = "S-motion+JPEG+Detection+WOI",
+            ["smotionwoi+jpeg+detection+woi"] = "S-motionWOI+JPEG+Detection", ["smotion+jpeg+detection+vga"] = "S-motion+JPEG+Detection+FULL",
+            ["smotion+jpeg+detection"] = "S-motion+JPEG+Detection", ["jpeg+detection"] = "JPEG+Detection", ["jpeg"] = "JPEG",
+            ["jpeg+single"] = "JPEG(Single)", ["smotion+jpeg"] = "S-Motion+JPEG", ["qvgajpeg+single"] = "QVGAJPEG(Single)",
+            ["smotion+qvgajpeg"] = "QVGAS-Motion+JPEG", ["segmentation"] = "Segmentation", ["hpd"] = "HPD", ["image"] = "Image",
+            ["detection"] = "Detection", ["smotion+detection"] = "S-motion+Detection", ["skeleton"] = "Skeleton",
+            ["multisensor"] = "MultiSensor,MultiSensor_Sensor3,MultiSensor_Sensor5", ["detectionplus"] = "Detection_Plus",
+            ["skeletonplus"] = "Skeleton_Plus",
+        };
+
+        [Fact]
+        public void TheSettingsOfferEveryModeAndEachHasItsScript()
+        {
+            string[] offered = new ConfigParser()._buttoninfo.Select(b => b.identstr).ToArray();
+            Assert.Equal(modeScripts.Keys.OrderBy(m => m), offered.OrderBy(m => m));
+            foreach (string mode in offered)
+                foreach (string script in modeScripts[mode].Split(','))
+                    Assert.True(File.Exists(Path.Combine("Asc", "1_Enter_" + script + ".asc")), mode + ": " + script);
+        }
+
         [Fact]
         public void Cx3SettingFollowsTheImageWidth()
         {
