@@ -230,6 +230,7 @@ namespace CommonTool.ViewModel.AutoConfig
                         // nested structure, recursive call
                         object newObj = member.GetValue(obj);
                         NestedOperation(newObj, member.Type, op, name);
+                        if (member.Type.IsValueType) { WriteBack(obj, objType, member.Name, newObj); }
                     }
                     else
                     {
@@ -238,6 +239,21 @@ namespace CommonTool.ViewModel.AutoConfig
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Assign a boxed value-type member back to its owner object
+        /// </summary>
+        /// <param name="obj">Owner object</param>
+        /// <param name="type">Type of owner object</param>
+        /// <param name="memberName">Name of member</param>
+        /// <param name="value">Value to assign</param>
+        private static void WriteBack(object obj, Type type, string memberName, object value)
+        {
+            FieldInfo f = type.GetField(memberName, BindingFlags.Instance | BindingFlags.Public);
+            if (f != null) { f.SetValue(obj, value); return; }
+            PropertyInfo p = type.GetProperty(memberName, BindingFlags.Instance | BindingFlags.Public);
+            if (p != null && p.CanWrite) { p.SetValue(obj, value); }
         }
 
         /// <summary>
@@ -269,6 +285,7 @@ namespace CommonTool.ViewModel.AutoConfig
                         // nested structure, recursive call
                         object newObj = member.GetValue(obj);
                         NestedOperation(newObj, member.Type, op, name);
+                        if (member.Type.IsValueType) { WriteBack(obj, type, member.Name, newObj); }
                     }
                     else
                     {
