@@ -139,8 +139,8 @@ namespace CommonTool.ViewModel.AutoConfig
         /// <param name="obj">Targeted object</param>
         public void SetValue(object obj)
         {
-            // Copies the member's current value into the text; a null member value throws here.
-            Value = member.GetValue(obj).ToString();
+            // Copies the member's current value into the text; a null member value shows as empty.
+            Value = member.GetValue(obj)?.ToString() ?? string.Empty;
         }
 
         /// <summary>
