@@ -13,9 +13,17 @@ namespace CommonTool.ViewModel.ValidationRule
 
         public override System.Windows.Controls.ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
-            // Convert.ToInt32 throws on text that is not a whole number rather than returning a
+            // Convert.ToInt32 throws on text that is not a whole number; that is returned as a
             // failed result.
-            var num = Convert.ToInt32(value);
+            int num;
+            try
+            {
+                num = Convert.ToInt32(value);
+            }
+            catch (Exception e) when (e is FormatException || e is OverflowException)
+            {
+                return new System.Windows.Controls.ValidationResult(false, "Not a valid integer");
+            }
 
             // Both bounds are inclusive: with bounds 0 and 255, 0 and 255 pass, -1 and 256 fail.
             // Unset bounds default to 0, so only 0 passes.
