@@ -281,6 +281,11 @@ namespace RegTable.ViewModel
 
                         try
                         {
+                            if (openFileList.Contains(subAscFileName))
+                            {
+                                sr.Close();
+                                break;
+                            }
                             openFileList.Add(subAscFileName);
                             List<int>[] ret_values = _LoadAsc(subAscFileName, openFileList);
                             openFileList.Remove(subAscFileName);

@@ -248,6 +248,12 @@ namespace Verification.Model
                                 string[] result1 = fileName.Split(splitter);
                                 string prefix = fileName.Substring(0, fileName.Length - result1[result1.Length - 1].Length);
                                 string fullLoadFileName = prefix + result[1];
+                                if (openFileList.Contains(fullLoadFileName))
+                                {
+                                    tr.Close();
+                                    getParseErr = 1;
+                                    break;
+                                }
 
                                 /* Parse file */
                                 try

@@ -98,8 +98,10 @@ namespace FlashWriter.Model
                                 bool included = false;
                                 try
                                 {
-                                    // Names are recorded in openFileList while nested, but nothing
-                                    // reads the list to stop recursive includes.
+                                    // Names are recorded in openFileList while nested, and a name
+                                    // already in the list stops a recursive include.
+                                    if (openFileList.Exists(f => string.Equals(f, fileForRead, StringComparison.OrdinalIgnoreCase)))
+                                        throw new InvalidDataException(string.Format("\"{0}\" is already being read", line[1]));
                                     openFileList.Add(fileForRead);
                                     List<int>[] commandInList = _LoadAsc(fileForRead, openFileList);
                                     openFileList.Remove(fileForRead);
@@ -114,6 +116,7 @@ namespace FlashWriter.Model
                                 catch (Exception)
                                 {
                                     tr.Close();
+                                    break;
                                 }
                                 if (included)
                                 {
@@ -124,15 +127,17 @@ namespace FlashWriter.Model
                             else
                             {
                                 tr.Close();
+                                break;
                             }
                         }
                         else
                         {
                             tr.Close();
                             string errMsg = string.Format("\"{0}\" is not a valid hexadecimal value", line[0]);
+                            break;
                         }
 
-                        if (reg_num.IsMatch(line[1]))   //reg_num.IsMatch = matched
+                        if (line.Length > 1 && reg_num.IsMatch(line[1]))   //reg_num.IsMatch = matched
                         {
                             try
                             {
@@ -141,11 +146,13 @@ namespace FlashWriter.Model
                             catch (Exception)
                             {
                                 tr.Close();
+                                break;
                             }
                         }
                         else
                         {
                             tr.Close();
+                            break;
                         }
                     }
                 }
@@ -223,20 +230,28 @@ namespace FlashWriter.Model
                                     try
                                     {
                                         bool nestedParseOk = true;
+                                        if (openFileList.Exists(f => string.Equals(f, fileForRead, StringComparison.OrdinalIgnoreCase)))
+                                            throw new InvalidDataException(string.Format("\"{0}\" is already being read", line[1]));
                                         openFileList.Add(fileForRead);
 
-                                        // A failure inside the included file is not passed on,
-                                        // because nestedParseOk is never read.
+                                        // A failure inside the included file is passed on
+                                        // through nestedParseOk.
                                         List<string>[] commandInList = _LoadAscString(fileForRead, openFileList, ref nestedParseOk);
                                         openFileList.Remove(fileForRead);
 
                                         for (int count = 0; count < commandInList[0].Count; count++)
                                         {
-                                            // Included files contribute no mask entries, so the
-                                            // mask list can be shorter than the command list after
+                                            // Included files contribute their mask entries, so the
+                                            // mask list stays aligned with the command list after
                                             // an include.
                                             ctrlCommand.Add(commandInList[0][count]);
                                             ctrlData.Add(commandInList[1][count]);
+                                            ctrlMask.Add(commandInList[2][count]);
+                                        }
+                                        if (!nestedParseOk)
+                                        {
+                                            returnCode = 1;
+                                            break;
                                         }
                                     }
                                     catch (Exception)
@@ -266,7 +281,7 @@ namespace FlashWriter.Model
                         }
 
                         //data
-                        if (reg_num.IsMatch(line[1]))   //reg_num.IsMatch = matched
+                        if (line.Length > 1 && reg_num.IsMatch(line[1]))   //reg_num.IsMatch = matched
                         {
                             try
                             {
