@@ -199,7 +199,16 @@ namespace FlashWriter.Model
                                 {
                                     _controlthreadEvent.WaitOne();
 
-                                    file = File.ReadAllBytes(_param.pathList[i]);
+                                    try
+                                    {
+                                        file = File.ReadAllBytes(_param.pathList[i]);
+                                    }
+                                    catch (Exception)
+                                    {
+                                        errCode += 0x04000000;
+                                        errorMsg = "|ERR FlashProgram ";
+                                        break;
+                                    }
 
                                     // An image that is not a whole number of pages is zero-padded
                                     // to the next 2048 boundary; 3000 bytes becomes 4096, written
