@@ -98,6 +98,8 @@ namespace FlashWriter.Model
             {
                 //Chip select E0A0h bit[0]=1 
                 //0x100 is writen to the RAM and I2C generate a stop command
+                try
+                {
                 deviceHelper.HidWriteReg(0x03, 0x73, 0x0C);
                 // Pre1Code Absent
                 deviceHelper.HidWriteReg(0x00, 0x20, 0xE4);
@@ -159,7 +161,16 @@ namespace FlashWriter.Model
                             msg = "";
                             for (int i = 0; i < _param.startPageList.Count(); i++)
                             {
-                                file = File.ReadAllBytes(_param.pathList[i]);
+                                try
+                                {
+                                    file = File.ReadAllBytes(_param.pathList[i]);
+                                }
+                                catch (Exception)
+                                {
+                                    errCode += 0x04000000;
+                                    errorMsg = "|ERR FlashProgram ";
+                                    break;
+                                }
                                 page_num = _param.startPageList[i];
 
                                 // Ceiling division: 4096 bytes gives 2 pages, 4097 gives 3.
@@ -214,9 +225,11 @@ namespace FlashWriter.Model
 
                                 get_checksum = deviceHelper.HidReadUrChecksum();
                                 deviceHelper.HidWriteUrFunc(FUNC_WRITE_E);
+                                if (get_checksum != (checksum & 0xFFFF))
+                                    break;
                             }
-                            // This compares only the last file's device checksum, against the low
-                            // 16 bits of its byte sum; earlier files are not checked here.
+                            // This compares the device checksum of the first mismatching file, or
+                            // of the last file, against the low 16 bits of its byte sum.
                             if (get_checksum != (checksum & 0xFFFF))
                             {
                                 // The failing start page is added into the low bits of the
@@ -235,6 +248,17 @@ namespace FlashWriter.Model
                             break;
 
                     }
+                }
+
+                }
+                catch (ThreadAbortException)
+                {
+                    throw;
+                }
+                catch (Exception ex)
+                {
+                    if (errCode == 0) errCode = MASK_ERR.ERROR_CONNECT;
+                    errorMsg += "|ERR " + ex.Message;
                 }
 
                 deviceHelper.HidClose();
