@@ -127,6 +127,7 @@ namespace FlashWriter.ViewModels
             miscparam._pid = pid;
             miscparam._slaveid = slaveIdIn;
             miscparam._is_spi = i2cSpiIn;
+            ChipTypeHIDI2C = (i2cSpiIn > 1);
         }
         #region PropertyBinding
 
@@ -516,11 +517,15 @@ namespace FlashWriter.ViewModels
                         tmpAscStringList = ar.LoadString(ascPath, ref parseOk);
                         // A failed parse keeps the previously loaded initial commands. An asc with
                         // a syntax error still converts here, because parseOk is not checked.
-                        if (AscStringListToFlashFunc(tmpAscStringList, ref tmpInitial) == 0)
+                        try
                         {
-                            initialCommandBytes = tmpInitial;
-                            BindFlashMessage = string.Format("{0}\n{1}", flashCommentHeader, initialCommandStringListToString(tmpAscStringList));    // display in message box
+                            if (AscStringListToFlashFunc(tmpAscStringList, ref tmpInitial) == 0)
+                            {
+                                initialCommandBytes = tmpInitial;
+                                BindFlashMessage = string.Format("{0}\n{1}", flashCommentHeader, initialCommandStringListToString(tmpAscStringList));    // display in message box
+                            }
                         }
+                        catch { }
                     }
                     break;
                 case "resetsettings":
