@@ -62,18 +62,18 @@ namespace QSPI_SensorClass
 
             m_LogQueue = new ConcurrentQueue<string>();
 
-            m_LogFile_Thread = new Thread(log_file_process);
-            m_LogFile_Thread.Start();
-
             GetTimeFileString(ref path, ref Times, ref Total_Path);
             Log_File_Path = path + "\\" + "QSPI_SensorClass_Log_" + Times + ".txt";
 
             try
             {
                 LogFile_textWriter = new StreamWriter(Log_File_Path);
+                m_LogFile_Thread = new Thread(log_file_process);
+                m_LogFile_Thread.Start();
             }
             catch (System.Exception)
             {
+                record_log_file = false;
             }
         } 
 
