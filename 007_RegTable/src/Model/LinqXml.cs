@@ -12,8 +12,8 @@ namespace RegTable.Model
 {
     /// <summary>
     /// Converts register-map spreadsheets into one XDocument rooted at "Root", tagged with the
-    /// source file's MD5. The same document instance is used for every call, so banks and the MD5
-    /// attribute accumulate across calls on one object.
+    /// source file's MD5. Each generation from a spreadsheet starts a fresh document, so banks and
+    /// the MD5 attribute do not carry over between calls on one object.
     /// </summary>
     class LinqXml
     {
@@ -247,10 +247,10 @@ namespace RegTable.Model
                 // generate MD5 and save to the root area
                 EncoderApi encoder = new EncoderApi();
                 string MD5Str = encoder.CalculateMD5( fileName );
+                xml = new XDocument(new XElement("Root", new XAttribute(XNamespace.Xmlns + "xsi", xsi)));
                 XElement rootnode = xml.Element("Root");
                 XAttribute newatt = new XAttribute("MD5", MD5Str);
-                // Adding the MD5 attribute a second time on the same instance throws, which is
-                // caught below and leaves the error code at success.
+                // The document is rebuilt on each call, so the MD5 attribute is added only once.
                 rootnode.Add(newatt);
 
                 List<SheetBankName> allBanksSortable = GetAllSheetNamesByString("Bank", excel);
@@ -339,13 +339,15 @@ namespace RegTable.Model
             }
             catch (Exception e)
             {
-                // Only IOException is reported. Any other exception leaves the document partly
-                // filled, yet it is still saved and encrypted as a success.
+                // IOException and any other exception are reported, and nothing is saved or
+                // encrypted.
                 if (e is IOException)
                 {
                     errorCode = ERRNO_ENCRYPT_PARSING_IOEXCEPTION;
                     return xml;
                 }
+                errorCode = ERRNO_ENCRYPT_PARSING_EXCEPTION;
+                return xml;
             }
 
             // The plain file must exist before encryption, because both encrypters read it back
@@ -417,6 +419,7 @@ namespace RegTable.Model
                 // generate MD5 and save to the root area
                 EncoderApi encoder = new EncoderApi();
                 string MD5Str = encoder.CalculateMD5(fileName);
+                xml = new XDocument(new XElement("Root", new XAttribute(XNamespace.Xmlns + "xsi", xsi)));
                 XElement rootnode = xml.Element("Root");
                 XAttribute newatt = new XAttribute("MD5", MD5Str);
                 rootnode.Add(newatt);
@@ -483,6 +486,8 @@ namespace RegTable.Model
                     errorCode = ERRNO_ENCRYPT_PARSING_IOEXCEPTION;
                     return xml;
                 }
+                errorCode = ERRNO_ENCRYPT_PARSING_EXCEPTION;
+                return xml;
             }
 
             xml.Save(workingPath + "\\dont_copy_me_to_customer_MobileNet.xml");
@@ -618,6 +623,7 @@ namespace RegTable.Model
                 // generate MD5 and save to the root area
                 EncoderApi encoder = new EncoderApi();
                 string MD5Str = encoder.CalculateMD5( fileName );
+                xml = new XDocument(new XElement("Root", new XAttribute(XNamespace.Xmlns + "xsi", xsi)));
                 XElement rootnode = xml.Element("Root");
                 XAttribute newatt = new XAttribute("MD5", MD5Str);
                 rootnode.Add(newatt);
@@ -696,6 +702,9 @@ namespace RegTable.Model
             }
             catch (Exception)
             {
+                // A malformed cache or a sheet that fails to parse leaves an empty document, so the
+                // saved cache holds no MD5 and the next call rebuilds it from the spreadsheet.
+                xml = new XDocument(new XElement("Root", new XAttribute(XNamespace.Xmlns + "xsi", xsi)));
             }
 
 
