@@ -51,11 +51,13 @@ namespace RegTable.View
             {
                 bool found = false;
                 XElement x = xe;
-                // The search gives up after at most 51 siblings. Once NextNode runs out, x becomes
-                // null and every later pass does nothing.
-                for (int i = 0; i <= 50; ++i)
+                XNode n = xe;
+                // The search gives up after at most 51 siblings. Once NextNode runs out, the
+                // search stops.
+                for (int i = 0; i <= 50 && n != null; ++i)
                 {
-                    x = x.NextNode as XElement;//Get next sibling of select item
+                    n = n.NextNode;
+                    x = n as XElement;//Get next sibling of select item
                     if (x is XElement)
                     {
                         if (x.HasElements)
