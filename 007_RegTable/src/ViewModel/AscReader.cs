@@ -27,8 +27,8 @@ namespace RegTable.ViewModel
             List<String> openFileList = new List<String>();
             openFileList.Add(fileName);
             List<String>[] values = _LoadAscString(fileName, openFileList, ref parseOk);
-            // openFileList records the chain of files being included, but it is never checked, so
-            // a file that includes itself recurses without end.
+            // openFileList records the chain of files being included, so a file that includes
+            // itself, directly or through another file, is reported as a parse failure.
             openFileList.Remove(fileName);
             return values;
         }
@@ -111,9 +111,15 @@ namespace RegTable.ViewModel
                         try
                         {
                             Boolean ret = true;
+                            if (openFileList.Contains(subAscFileName))
+                            {
+                                sr.Close();
+                                retFlag = 1;
+                                break;
+                            }
                             openFileList.Add(subAscFileName);
                             // An include that fails its parse still has its partial results
-                            // merged, because the returned flag is not checked here.
+                            // merged, and then stops this file as well.
                             List<String>[] ret_values = _LoadAscString(subAscFileName, openFileList,ref ret);
                             openFileList.Remove(subAscFileName);
                             for (int i = 0; i < ret_values[0].Count; i++)
@@ -123,6 +129,12 @@ namespace RegTable.ViewModel
                                 // Pads the mask list so all three lists stay the same length, even
                                 // if the nested mask list is shorter.
                                 regValueMask.Add(i < ret_values[2].Count ? ret_values[2][i] : "");
+                            }
+                            if (!ret)
+                            {
+                                sr.Close();
+                                retFlag = 1;
+                                break;
                             }
                         }
                         catch (Exception e)
@@ -152,9 +164,8 @@ namespace RegTable.ViewModel
                     break;
                 }
 
-                // A line holding only an address makes words[1] throw IndexOutOfRangeException
-                // here, outside any try block.
-                if (regAddrRegex.IsMatch(words[1]))
+                // A line holding only an address fails the parse here.
+                if (words.Length > 1 && regAddrRegex.IsMatch(words[1]))
                 {
                     try
                     {
@@ -217,7 +228,7 @@ namespace RegTable.ViewModel
 
         /// <summary>
         /// Same as the string version but converts to int with no mask list. Errors close the
-        /// reader without stopping the loop, so the next ReadLine on the closed reader throws.
+        /// reader and stop the loop, keeping rows read before them.
         /// </summary>
         List<int>[] _LoadAsc(string fileName, List<String> openFileList)
         {
@@ -299,20 +310,23 @@ namespace RegTable.ViewModel
                         {
 
                             sr.Close();
+                            break;
                         }
                         continue;
                     }
                     else
                     {
                         sr.Close();
+                        break;
                     }
                 }
                 else
                 {
                     sr.Close();
+                    break;
                 }
 
-                if (regAddrRegex.IsMatch(words[1]))
+                if (words.Length > 1 && regAddrRegex.IsMatch(words[1]))
                 {
                     try
                     {
@@ -321,11 +335,13 @@ namespace RegTable.ViewModel
                     catch (Exception e)
                     {
                         sr.Close();
+                        break;
                     }
                 }
                 else
                 {
                     sr.Close();
+                    break;
                 }
             }
             sr.Close();
