@@ -588,7 +588,7 @@ namespace Verification.Common
                         sf.LineAlignment = StringAlignment.Center;
                         sf.Alignment = StringAlignment.Center;
                         G.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
-                        if (frameItem[(int)i].showconf == "y")
+                        if (frameItem[(int)i].showconf == "y" && (int)(frameItem[(int)i].fontsize * offsetfornoveal1080) > 0)
                             G.DrawString(frameItem[(int)i].objid.ToString(), new Font("Arial", (int)(frameItem[(int)i].fontsize * offsetfornoveal1080), System.Drawing.FontStyle.Bold), System.Drawing.Brushes.White, rectStr, sf);
 
 
