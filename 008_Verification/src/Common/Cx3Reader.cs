@@ -112,27 +112,28 @@ namespace Verification.Common
 
                 else if (tokens[0].Equals("numDataLanes"))
                 {
-                    if (regex.IsMatch(tokens[1]))
+                    byte value;
+                    if (regex.IsMatch(tokens[1]) && byte.TryParse(tokens[1], out value))
                     {
-                        // Values above 255 make ToByte throw an OverflowException, which is not
-                        // caught here.
-                        localparam[1] = System.Convert.ToByte(tokens[1], 10);
+                        // Values above 255 or with trailing characters leave the slot at zero.
+                        localparam[1] = value;
                     }
                     tokencount++;
                 }
                 else if (tokens[0].Equals("pllPrd"))
                 {
-                    if (regex.IsMatch(tokens[1]))
+                    byte value;
+                    if (regex.IsMatch(tokens[1]) && byte.TryParse(tokens[1], out value))
                     {
-                        localparam[2] = System.Convert.ToByte(tokens[1], 10);
+                        localparam[2] = value;
                     }
                     tokencount++;
                 }
                 else if (tokens[0].Equals("pllFbd"))
                 {
-                    if (regex.IsMatch(tokens[1]))
+                    UInt32 value;
+                    if (regex.IsMatch(tokens[1]) && UInt32.TryParse(tokens[1], out value))
                     {
-                        UInt32 value = System.Convert.ToUInt32(tokens[1], 10);
                         // The value is stored high byte first, and only the low 16 bits are kept.
                         // For example 300 becomes 0x01,0x2C.
                         localparam[3] = (byte)(value >> 8);
@@ -166,9 +167,9 @@ namespace Verification.Common
                 }
                 else if (tokens[0].Equals("mclkCtl"))
                 {
-                    if (regex.IsMatch(tokens[1]))
+                    UInt32 value;
+                    if (regex.IsMatch(tokens[1]) && UInt32.TryParse(tokens[1], out value))
                     {
-                        UInt32 value = System.Convert.ToUInt32(tokens[1], 10);
                         localparam[8] = (byte)(value >> 8);
                         localparam[9] = (byte)(value);
                     }
@@ -184,9 +185,9 @@ namespace Verification.Common
                 }
                 else if (tokens[0].Equals("hResolution"))
                 {
-                    if (regex.IsMatch(tokens[1]))
+                    UInt32 value;
+                    if (regex.IsMatch(tokens[1]) && UInt32.TryParse(tokens[1], out value))
                     {
-                        UInt32 value = System.Convert.ToUInt32(tokens[1], 10);
                         localparam[11] = (byte)(value >> 8);
                         localparam[12] = (byte)(value);
                     }
@@ -195,9 +196,9 @@ namespace Verification.Common
                 }
                 else if (tokens[0].Equals("fifoDelay"))
                 {
-                    if (regex.IsMatch(tokens[1]))
+                    UInt32 value;
+                    if (regex.IsMatch(tokens[1]) && UInt32.TryParse(tokens[1], out value))
                     {
-                        UInt32 value = System.Convert.ToUInt32(tokens[1], 10);
                         localparam[13] = (byte)(value >> 8);
                         localparam[14] = (byte)(value);
                     }
@@ -206,9 +207,9 @@ namespace Verification.Common
                 }
                 else if (tokens[0].Equals("phyTimeDelay"))
                 {
-                    if (regex.IsMatch(tokens[1]))
+                    UInt32 value;
+                    if (regex.IsMatch(tokens[1]) && UInt32.TryParse(tokens[1], out value))
                     {
-                        UInt32 value = System.Convert.ToUInt32(tokens[1], 10);
                         // Only the low byte is kept. For example 260 is stored as 4.
                         localparam[15] = (byte)(value);
                     }
@@ -217,17 +218,16 @@ namespace Verification.Common
                 }
                 else if (tokens[0].Equals("sensorInputBpp"))
                 {
-                    if (regex.IsMatch(tokens[1]))
+                    UInt32 value;
+                    if (regex.IsMatch(tokens[1]) && UInt32.TryParse(tokens[1], out value))
                     {
-                        UInt32 value = System.Convert.ToUInt32(tokens[1], 10);
                         localparam[16] = (byte)(value);
                     }
                     tokencount++;
 
                 }
             }
-            // The reader is closed only on this path, so an exception from a conversion above
-            // leaves the file open.
+            // The reader is closed only on this path.
             textReader.Close();
             byte[] localdata = new byte[tokencount];
             // The leading bytes are copied out. If repeated keys push tokencount past 100,
