@@ -120,6 +120,11 @@ namespace Verification.Model
                         // prefix, so the nested file is resolved against the working folder.
                         string prefix = fileName.Substring(0, fileName.Length - result1[result1.Length - 1].Length);
                         string fullLoadFileName = prefix + result[1];
+                        if (openFileList.Contains(fullLoadFileName))
+                        {
+                            tr.Close();
+                            break;
+                        }
                         /* Add this file to open list (for nested files) */
                         try
                         {
@@ -139,19 +144,27 @@ namespace Verification.Model
                         catch (Exception e)
                         {
                             tr.Close();
+                            break;
                         }
                     }
                     else
                     {
                         tr.Close();
+                        break;
                     }
                 }
                 else
                 {
                     tr.Close();
+                    break;
                 }
 
                 // Check Value
+                if (result.Length < 2)
+                {
+                    tr.Close();
+                    break;
+                }
                 Match n = hexRe.Match(result[1]);
                 if (n.Success)
                 {
@@ -162,12 +175,14 @@ namespace Verification.Model
                     catch (Exception e)
                     {
                         tr.Close();
+                        break;
                     }
 
                 }
                 else
                 {
                     tr.Close();
+                    break;
                 }
                 lines_num++;
             }
@@ -271,6 +286,12 @@ namespace Verification.Model
                                         rets2.Add(ret1[1][i]);
                                         rets3.Add(ret1[2][i]);
                                     }
+                                    if (!parseOk1)
+                                    {
+                                        tr.Close();
+                                        getParseErr = 1;
+                                        break;
+                                    }
                                 }
                                 catch (Exception e)
                                 {
@@ -303,6 +324,12 @@ namespace Verification.Model
                     }
                 }
                 // Check Value
+                if (result.Length < 2)
+                {
+                    tr.Close();
+                    getParseErr = 1;
+                    break;
+                }
                 Match n = hexRe.Match(result[1]);
                 {
                     if (n.Success)
