@@ -279,7 +279,9 @@ namespace Verification.Model
 
             while (i < description.totalLength)
             {
-                SentHostRequest(TGRegisters.R_OP_HOST_REQ, HostReq.REQ_DATA_REQUEST);
+                status = SentHostRequest(TGRegisters.R_OP_HOST_REQ, HostReq.REQ_DATA_REQUEST);
+                if (status != TGConstants.SUCCESS)
+                    return status;
                 if (!((description.totalLength - i) < total))
                     j = total;
                 else
@@ -399,7 +401,9 @@ namespace Verification.Model
             uint j;
             uint data_desp;
 
-            SentHostRequest(TGRegisters.R_OP_HOST_REQ, HostReq.REQ_FAST_DATA_REQUEST);
+            status = SentHostRequest(TGRegisters.R_OP_HOST_REQ, HostReq.REQ_FAST_DATA_REQUEST);
+            if (status != TGConstants.SUCCESS)
+                return status;
             _share.ShareRegisterBrustRead(tempArray, TGRegisters.R_RPT_SRAM_DATA_REG, 128);
             data_desp = FastLength_check(isrval, tempArray[0]);
             retArray = new uint[data_desp];
@@ -418,7 +422,9 @@ namespace Verification.Model
                     j = 128;
                 else
                     j = data_desp - i;
-                SentHostRequest(TGRegisters.R_OP_HOST_REQ, HostReq.REQ_FAST_DATA_REQUEST);
+                status = SentHostRequest(TGRegisters.R_OP_HOST_REQ, HostReq.REQ_FAST_DATA_REQUEST);
+                if (status != TGConstants.SUCCESS)
+                    return status;
                 _share.ShareRegisterBrustRead(tempArray, TGRegisters.R_RPT_SRAM_DATA_REG, j);
                 Array.Copy(tempArray, 0, retArray, i, j);
                 i = i + j;
