@@ -110,9 +110,9 @@ namespace Verification.Model
 
 
             obj_num = (int)dataIn[0];
-            // This bound does not count the 2-word header, so a count near Length / 10 can still
-            // index past the end. When the check trips, obj is left empty and 0 is returned.
-            if (((UInt32)dataIn[0] * ObjectW) > dataIn.Length)
+            // This bound counts the 2-word header as well as the object words. When the check
+            // trips, obj is left empty and 0 is returned.
+            if (((UInt32)dataIn[0] * ObjectW + obj_ptr) > dataIn.Length)
             {
                 System.Diagnostics.Trace.TraceInformation("error happend!!");
                 return 0;
