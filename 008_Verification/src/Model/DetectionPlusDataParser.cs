@@ -99,12 +99,11 @@ namespace Verification.Model
         {
             int num = 2;
             int Totalnum = 0;
-            int length = 20;
+            int length = 24;
             obj = new List<FrameItem>();
             Totalnum = (int)dataIn[0];
-            // The check uses 20 bytes per object while parsing consumes 24, so a short buffer can
-            // still pass the check.
-            if ((dataIn[0] * length) > (dataIn.Length))
+            // The check uses 24 bytes per object plus the 2-byte header, matching what parsing consumes.
+            if ((dataIn[0] * length + num) > (dataIn.Length))
             {
                 Trace.TraceInformation("error happend!!");
                 return 0;
