@@ -22,7 +22,7 @@ namespace Verification.Model
         public string prefix = "";
         /// <summary>
         /// Map size in cells; changed to 160x90 by DataParse when the frame size does not fit the
-        /// 80x60 ratio, and never set back.
+        /// 80x60 ratio, and set back to 80x60 when it does.
         /// </summary>
         private int mapwidth = 80;
 
@@ -77,6 +77,8 @@ namespace Verification.Model
 
                 // Integer division: 640 wide gives 640/80*60 = 480, so a 480-high frame keeps
                 // 80x60 while 1280x720 gives 960 and switches to 160x90.
+                mapwidth = 80;
+                mapheight = 60;
                 if ((width / mapwidth * mapheight) != height)
                 {
                     mapwidth = 160;
