@@ -22,6 +22,7 @@ namespace Verification.Model
 
         private FormatConvertedBitmap newFormatedBitmapSource;
         List<FormatConvertedBitmap> formatConvertedBitmaps;
+        private readonly object _queue_lock = new object();
         private Thread _ispfeed_bitmapcovertThread;
         List<String> _fullpath;
         private ManualResetEvent _ispfeed_convert_event;
@@ -119,6 +120,8 @@ namespace Verification.Model
 
         public void startConvert(List<String> allpath)
         {
+            lock (_queue_lock)
+            {
             _fullpath = allpath;
             _path_index = 0;
 
@@ -130,6 +133,7 @@ namespace Verification.Model
 
             // This releases the converter thread.
             _ispfeed_convert_event.Set();
+            }
         }
 
         /// <summary>
@@ -138,19 +142,25 @@ namespace Verification.Model
         /// </summary>
         public void remove_queuebmp()
         {
+            lock (_queue_lock)
+            {
             if (formatConvertedBitmaps != null)
                 if (formatConvertedBitmaps.Count > 0)
                     formatConvertedBitmaps.RemoveAt(0);
+            }
         }
 
         public void clr_queuebmp()
         {
             // Resetting before clearing stops the converter from adding more images to the cleared
             // queue.
+            lock (_queue_lock)
+            {
             _ispfeed_convert_event.Reset();
             if (formatConvertedBitmaps != null)
                 if (formatConvertedBitmaps.Count > 0)
                     formatConvertedBitmaps.Clear();
+            }
 
         }
 
@@ -339,12 +349,24 @@ namespace Verification.Model
 
                     try
                     {
-                        // If the load fails, the index is not advanced, so the same path is tried
-                        // again on the next pass.
+                        // If the load fails, an empty entry keeps the queue in step with the paths
+                        // and the next path is tried on the next pass.
                         bitmapImage = new BitmapImage(new Uri(_fullpath[_path_index], UriKind.Absolute));
                     }
                     catch
                     {
+                        lock (_queue_lock)
+                        {
+                            if (!_ispfeed_convert_event.WaitOne(0))
+                                continue;
+                            if (_path_index < _fullpath.Count)
+                            {
+                                formatConvertedBitmaps.Add(null);
+                                _path_index++;
+                            }
+                            if (_path_index >= _fullpath.Count)
+                                _ispfeed_convert_event.Reset();
+                        }
                         continue;
                     }
 
@@ -361,13 +383,19 @@ namespace Verification.Model
                     // that created them.
                     formatedBitmapSource.Freeze();
 
-                    formatConvertedBitmaps.Add(formatedBitmapSource);
+                    lock (_queue_lock)
+                    {
+                        if (!_ispfeed_convert_event.WaitOne(0))
+                            continue;
 
-                    _path_index++;
-                    // The ManualResetEvent stays set until every path has been queued, then it
-                    // stops the converter.
-                    if (_path_index == _fullpath.Count)
-                        _ispfeed_convert_event.Reset();
+                        formatConvertedBitmaps.Add(formatedBitmapSource);
+
+                        _path_index++;
+                        // The ManualResetEvent stays set until every path has been queued, then it
+                        // stops the converter.
+                        if (_path_index == _fullpath.Count)
+                            _ispfeed_convert_event.Reset();
+                    }
                 }
             }
         }
@@ -403,6 +431,7 @@ namespace Verification.Model
                 {
                     errSorce[0] = 2;
                     _vm_message_handler.Invoke(14, errSorce, null);
+                    continue;
                 }
 
                 int failure;
@@ -425,6 +454,9 @@ namespace Verification.Model
                 // shorter than 16 KB.
                 if ( res > 0)
                     dma_ct++;
+
+                if (image_data.Length < _height * shift)
+                    Array.Resize(ref image_data, _height * shift);
 
                 act_buffer = new byte[dmacount];
 
@@ -528,7 +560,14 @@ namespace Verification.Model
             int bitpixel;
             int stride;
 
-            if (formatConvertedBitmaps.Count == 0)
+            FormatConvertedBitmap head = null;
+            lock (_queue_lock)
+            {
+                if (formatConvertedBitmaps.Count > 0)
+                    head = formatConvertedBitmaps[0];
+            }
+
+            if (head == null)
             {
                 BitmapImage bitmapImage;
 
@@ -555,7 +594,7 @@ namespace Verification.Model
             {
                 // The head of the queue is used without being removed, so the same image repeats
                 // until remove_queuebmp is called.
-                newFormatedBitmapSource = formatConvertedBitmaps[0];
+                newFormatedBitmapSource = head;
             }
             height = newFormatedBitmapSource.PixelHeight;
             width = newFormatedBitmapSource.PixelWidth;
