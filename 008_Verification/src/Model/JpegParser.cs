@@ -166,10 +166,10 @@ namespace Verification.Model
                 {
                     bmpData = Bmp.LockBits(new System.Drawing.Rectangle(0, 0, Bmp.Width, Bmp.Height), ImageLockMode.WriteOnly, Bmp.PixelFormat);
                     IntPtr pointer = bmpData.Scan0;
-                    // This whole-buffer copy assumes the bitmap's row stride equals width * 3,
-                    // with no padding. GDI+ pads rows to 4 bytes, so this holds only when width *
-                    // 3 is a multiple of 4.
-                    Marshal.Copy(bgrArray, 0, pointer, bgrArray.Length);
+                    // GDI+ pads rows to 4 bytes, so the buffer is copied row by row using the
+                    // bitmap's own stride.
+                    for (int r = 0; r < m_h; r++)
+                        Marshal.Copy(bgrArray, r * m_stride, IntPtr.Add(pointer, r * bmpData.Stride), m_stride);
                     Bmp.UnlockBits(bmpData);
                     using (System.Drawing.Graphics gDraw = System.Drawing.Graphics.FromImage(Bmp))
                     {
@@ -228,10 +228,13 @@ namespace Verification.Model
 
                         }
                     }
-                    // GDI+ drew into the locked memory, so the edited pixels are copied back into
-                    // bgrArray for ExecuteRgb. The same stride assumption as the first copy
-                    // applies.
-                    System.Runtime.InteropServices.Marshal.Copy(pointer, bgrArray, 0, bgrArray.Length); //copy back
+                    // GDI+ drew into the bitmap, so it is locked again and the edited pixels are
+                    // copied back into bgrArray for ExecuteRgb, row by row as in the first copy.
+                    bmpData = Bmp.LockBits(new System.Drawing.Rectangle(0, 0, Bmp.Width, Bmp.Height), ImageLockMode.ReadOnly, Bmp.PixelFormat);
+                    pointer = bmpData.Scan0;
+                    for (int r = 0; r < m_h; r++)
+                        System.Runtime.InteropServices.Marshal.Copy(IntPtr.Add(pointer, r * bmpData.Stride), bgrArray, r * m_stride, m_stride); //copy back
+                    Bmp.UnlockBits(bmpData);
                 }
             }
             catch
