@@ -145,6 +145,8 @@ namespace Verification.Model
                         }
 
                     }
+                    try
+                    {
                     status = item.ExecuteJpeg(ref SaveImageResult, ref outFileName);
                     if (status == TGConstants.SUCCESS)
                     {
@@ -160,6 +162,11 @@ namespace Verification.Model
                             SaveBitmap(Path.Combine(LogPath, outFileName), SaveRgbResult, 320, 240);
                         else
                             SaveBitmap(Path.Combine(LogPath, outFileName), SaveRgbResult, _width, _height);
+
+                    }
+                    }
+                    catch
+                    {
 
                     }
                     item = null;
@@ -255,7 +262,11 @@ namespace Verification.Model
                 {
                     BitmapData bmp_data = bmp.LockBits(new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.WriteOnly, bmp.PixelFormat);
                     IntPtr bmp_ptr = bmp_data.Scan0;
-                    System.Runtime.InteropServices.Marshal.Copy(bgra_bytes, 0, bmp_ptr, bgra_bytes.Length);
+                    // Rows are copied one by one, since each bitmap row is padded to a multiple of
+                    // 4 bytes.
+                    int rowBytes = bgra_width * 3;
+                    for (int r = 0; r < bgra_height && (r + 1) * rowBytes <= bgra_bytes.Length; r++)
+                        System.Runtime.InteropServices.Marshal.Copy(bgra_bytes, r * rowBytes, IntPtr.Add(bmp_ptr, r * bmp_data.Stride), rowBytes);
                     bmp.UnlockBits(bmp_data);
                     bmp.Save(filename, System.Drawing.Imaging.ImageFormat.Bmp);
                 }
