@@ -81,9 +81,9 @@ namespace Verification.Model
                 tempCoord.conf = dataOut[offset + z * DataLen + 11];
                 obj.Add(tempCoord);
             }
-            // The return value is taken from index 0, not from the object count at index 4 that
+            // The return value is taken from the object count at index 4 that
             // drives the loop.
-            objcnt = (int)dataOut[0];
+            objcnt = (int)dataOut[4];
             return objcnt;
         }
 
