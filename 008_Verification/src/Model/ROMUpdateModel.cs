@@ -63,13 +63,14 @@ namespace Verification.Model
             int _uploadcoefflag = 0;
             int _uploadILMflag = 0;
             string _message = "";
-            // The flag array is created once and reused, so its value carries over into the next
-            // cycle and is never cleared.
+            // The flag array and message are set up fresh at the start of each cycle.
             byte[] _flag = new byte[1];
             Stopwatch _stopwatch = Stopwatch.StartNew();
             while (true)
             {
                 _upgradeflag.WaitOne();
+                _flag = new byte[1];
+                _message = "";
                 _stopwatch.Restart();
                 // The shared lock is held across the whole upload so the status monitor cannot
                 // switch register banks in the middle of a transfer.
@@ -148,16 +149,15 @@ namespace Verification.Model
             _pageshare.ShareHIDWriteUrLength(_firmwarelgth);
             _pageshare.ShareHIDWriteUrFunc(1);
 
-            // The first block, which holds the header, is skipped, and the loop also stops one
-            // block before the declared length, so that tail block is neither sent nor summed. If
-            // the length is below 256, the unsigned subtraction wraps around.
-            for (uint _fileoffset = HID_FW_UPDATE_BLOCK_SIZE; _fileoffset < (_firmwarelgth - HID_FW_UPDATE_BLOCK_SIZE); _fileoffset += HID_FW_UPDATE_BLOCK_SIZE)
+            // The first block, which holds the header, is skipped, and the loop runs up to the
+            // declared length.
+            for (uint _fileoffset = HID_FW_UPDATE_BLOCK_SIZE; _fileoffset < _firmwarelgth; _fileoffset += HID_FW_UPDATE_BLOCK_SIZE)
             {
                 _pageshare.ShareHIDWrite256Byte(data, _firmwarelgth, _fileoffset);
 
                 // For example, at offset 512 of a 10240-byte image the progress shown is 5%.
                 percent = (_fileoffset * 100) / _firmwarelgth;
-                for (int i = 0; i < HID_FW_UPDATE_BLOCK_SIZE; i++)
+                for (int i = 0; i < HID_FW_UPDATE_BLOCK_SIZE && i + _fileoffset < _firmwarelgth; i++)
                     checksum += data[i + _fileoffset];
                 if (last_percent < percent)
                 {
@@ -371,14 +371,14 @@ namespace Verification.Model
             {
                 _upgradeflag.WaitOne();
                 _stopwatch.Restart();
+                _flag = new byte[1];
+                _message = "";
                 _pageshare.ShareGetLock();
 
                 _pageshare.ShareHIDReboot();
 
                 _uploadILMflag = ILMUpload_HIDI2C(_firmwaredata);
-                // This overwrites the ILM result, so the coefficient upload always runs no matter
-                // what the ILM checksum gave.
-                _uploadILMflag = 0;
+                // The coefficient upload runs only when the ILM checksum matched.
                 if (_uploadILMflag != 0)
                 {
                     _message = "update ILM Fail\r\n";
