@@ -48,13 +48,18 @@ namespace Verification
             if (_viewmodel != null) _viewmodel.Log_En(flag);
         }
         /// <summary>
-        /// Only the view model is closed here. The feed window created in the constructor is
-        /// neither closed nor cleared by this method.
+        /// Closes the view model and the feed window created in the constructor.
         /// </summary>
         public void Close()
         {
             if (_viewmodel != null) _viewmodel.Close();
             _viewmodel = null;
+            if (feedImage != null)
+            {
+                feedImage.newClose();
+                feedImage.Close();
+            }
+            feedImage = null;
         }
 
     }
