@@ -157,6 +157,7 @@ namespace Verification.ViewModels
         }
         public void Close()
         {
+            if (_ispFeed != null) _ispFeed._vm_message_handler -= new FeedImage._message_handler(vm_message);
             if (modelControl != null) modelControl.AbortThread();
             if (t != null)  t.Close();
             t = null;
@@ -400,13 +401,21 @@ namespace Verification.ViewModels
                 RaisePropertyChanged(ref _IsHWcalc, value);
                 // Mask 208 keeps bits 7, 6 and 4, and mask 32 keeps only bit 5. The script is then
                 // rerun so the mode takes effect.
-                if (IsHWcalc)
+                _pageshare.ShareGetLock();
+                try
                 {
-                    changeHWcalc(208);
+                    if (IsHWcalc)
+                    {
+                        changeHWcalc(208);
+                    }
+                    else
+                    {
+                        changeHWcalc(32);
+                    }
                 }
-                else
+                finally
                 {
-                    changeHWcalc(32);
+                    _pageshare.ShareReleaseLock();
                 }
                 modelControl.modeswitch("Asc//1_Enter_ADDML.asc");
             }
