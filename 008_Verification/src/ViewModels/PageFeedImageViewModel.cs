@@ -148,7 +148,7 @@ namespace Verification.ViewModels
                 RaisePropertyChanged(ref _File_Current_Index, value);
                 // The bound check keeps an index past the list end from reaching the feed process.
                 // Otherwise, the shown name and the feed file follow the index.
-                if(File_Current_Index < m_globalFilePath.Count)
+                if(m_globalFilePath != null && File_Current_Index < m_globalFilePath.Count)
                 {
                     Process_FullPath = Path.GetFileName(m_globalFilePath[File_Current_Index]);
                     _FX3_feed_Process.change_ispfilepath(m_globalFilePath[File_Current_Index]);
@@ -265,7 +265,9 @@ namespace Verification.ViewModels
                     break;
             }
 
+            _pageshare.ShareGetLock();
             _pageshare.ShareRegisterWrite(0x76, sensor_size);
+            _pageshare.ShareReleaseLock();
         }
 
         public PageFeedImageViewModel(PageViewModels pageshare)
@@ -530,6 +532,11 @@ namespace Verification.ViewModels
                         feedprocess_end();
                         _process_flag = 0;
                     }
+                    else if (m_globalFilePath == null)
+                    {
+                        Process_Status_Str = "Invalid File Path";
+                        _process_flag = 0;
+                    }
                     else
                     {
                         _feedprocess_IsAuto = (_auto_state);
@@ -621,10 +628,15 @@ namespace Verification.ViewModels
         /// </summary>
         private void process_keypoint_reload_feature()
         {
+            _pageshare.ShareGetLock();
             _pageshare.ShareRegisterWrite(0x21, 15);
+            _pageshare.ShareReleaseLock();
             while (true)
             {
-                if (_pageshare.ShareRegisterRead(0x21) == 0)
+                _pageshare.ShareGetLock();
+                uint reg = _pageshare.ShareRegisterRead(0x21);
+                _pageshare.ShareReleaseLock();
+                if (reg == 0)
                     return;
                 Thread.Sleep(1);
             }
