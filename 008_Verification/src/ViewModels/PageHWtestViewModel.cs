@@ -126,7 +126,11 @@ namespace Verification.ViewModels
             // be divided by _ori_width / _scalewidth later, e.g. 640 x 480 becomes 320 x 240 with
             // a factor of 2.
             if (_ori_width > _scalewidth)
-                _scaleheight = _ori_height / (_ori_width / _scalewidth);
+            {
+                int ratio = (_ori_width + _scalewidth - 1) / _scalewidth;
+                _scalewidth = _ori_width / ratio;
+                _scaleheight = _ori_height / ratio;
+            }
             else
             {
                 _scalewidth = _ori_width;
@@ -511,14 +515,13 @@ namespace Verification.ViewModels
             {
                 if (_interval == 0)
                     _interval = 1000;
-                // Rates are scaled to the real interval, then rounded to the nearest 10 after
-                // dividing. For example, 305 frames over 1016 ms gives about 3002 before rounding,
-                // so the 10 and the rounding do not cancel out; the result shows as a multiple of
-                // 10.
+                // Rates are scaled to the real interval in tenths, then divided by 10 and rounded.
+                // For example, 305 frames over 1016 ms gives about 3002 tenths, so the result is
+                // a whole number per second: 300.
                 _rps = (_rps_count * 1000 * 10 / _interval);
                 _fps = (_fps_count * 1000 * 10 / _interval);
-                _rps = (10 * Math.Round((_rps / 10)));
-                _fps = (10 * Math.Round((_fps / 10)));
+                _rps = Math.Round(_rps / 10);
+                _fps = Math.Round(_fps / 10);
             }
             oldelapsedTicks = currentTime.Ticks;
 
