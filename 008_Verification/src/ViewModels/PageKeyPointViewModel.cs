@@ -127,8 +127,10 @@ namespace Verification.ViewModels
             if (_ori_width > _scalewidth)
             {
                 // Whole-ratio downscale to at most 320 wide: 640x480 gives 320x240; 800x600 gives
-                // ratio 2, so 320x300 while the real image is 400x300.
-                _scaleheight = _ori_height / (_ori_width / _scalewidth);
+                // ratio 3, so 266x200.
+                int ratio = (_ori_width + _scalewidth - 1) / _scalewidth;
+                _scalewidth = _ori_width / ratio;
+                _scaleheight = _ori_height / ratio;
             }
             else
             {
@@ -208,6 +210,7 @@ namespace Verification.ViewModels
         /// </summary>
         public void Close()
         {
+            if (_ispFeed != null) _ispFeed._vm_message_handler -= vm_message;
             if (modelControl != null)
                 modelControl.AbortThread();
             if (t != null)
@@ -364,8 +367,9 @@ namespace Verification.ViewModels
                     Log_En(flags);
                     break;
                 case 0x13: // Save Path
-                    // Throws if the constructor returned early and modelControl is null.
-                    modelControl.userprefix(1, dataToDraw.str);
+                    // Ignored when modelControl is null (early constructor return or after Close).
+                    if (modelControl != null)
+                        modelControl.userprefix(1, dataToDraw.str);
                     break;
                 case 0x17:
                     // Four 32-bit little-endian fields from bytes 0..15, then version bytes 16 and
