@@ -52,8 +52,8 @@ namespace Verification.ViewModels
             }
         }
 
-        private uint onMinusOff;
-        public uint OnMinusOff
+        private long onMinusOff;
+        public long OnMinusOff
         {
             get => onMinusOff;
             private set
@@ -106,7 +106,7 @@ namespace Verification.ViewModels
                 // 關燈訊號
                 Off_ySum = m.Value.off_ySum;
                 // 開商關燈的差值
-                OnMinusOff = On_ySum - Off_ySum;
+                OnMinusOff = (long)On_ySum - (long)Off_ySum;
             });
         }
 
