@@ -108,7 +108,7 @@ namespace Verification.ViewModels
             // in reverse order here.
             _pageshare.SetDefaultScaling(_ori_width, _ori_height,_show_height,_show_width);
             // ImageHeight and ImageWidth are fed crosswise from _show_width and _show_height to
-            // match the rotated layout. The resize code in SM_PARALLEL_DRAW uses the opposite
+            // match the rotated layout. The resize code in SM_PARALLEL_DRAW uses the same
             // pairing.
             ImageHeight = _show_width;
             ImageWidth = _show_height;
@@ -121,7 +121,12 @@ namespace Verification.ViewModels
             // The box overlay is reduced by a whole-number divisor. With _ori_width 480 and
             // _scalewidth 240 the divisor is 2, so a height of 640 becomes 320. Widths at or below
             // 240 keep the original size.
-            if(_ori_width> _scalewidth) _scaleheight = _ori_height/ (_ori_width / _scalewidth);
+            if(_ori_width> _scalewidth)
+            {
+                int ratio = (_ori_width + _scalewidth - 1) / _scalewidth;
+                _scalewidth = _ori_width / ratio;
+                _scaleheight = _ori_height / ratio;
+            }
             else 
             {
                 _scalewidth = _ori_width;
@@ -270,6 +275,7 @@ namespace Verification.ViewModels
         /// </summary>
         public void Close()
         {
+            if (_ispFeed != null) _ispFeed._vm_message_handler -= vm_message;
             if (modelControl != null)
                 modelControl.AbortThread();
             if (t != null)
@@ -875,8 +881,8 @@ namespace Verification.ViewModels
                             // ModifySize reports the new size as width x height.
                             if (_scaling != _pageshare.ImageScalingResult)
                             {
-                                ImageHeight = (int)(_show_height * _pageshare.ImageScalingResult);
-                                ImageWidth = (int)(_show_width * _pageshare.ImageScalingResult);
+                                ImageHeight = (int)(_show_width * _pageshare.ImageScalingResult);
+                                ImageWidth = (int)(_show_height * _pageshare.ImageScalingResult);
                                 _scaling = _pageshare.ImageScalingResult;
                                 _pageshare.ModifySize = ImageWidth.ToString() + " x " + ImageHeight.ToString();
                             }
