@@ -188,7 +188,9 @@ namespace Verification.ViewModels
             // the overlay is 320x240. Box coordinates are divided by the same ratio.
             if (_ori_width > _scalewidth)
             {
-                _scaleheight = _ori_height / (_ori_width / _scalewidth);
+                int ratio = (_ori_width + _scalewidth - 1) / _scalewidth;
+                _scalewidth = _ori_width / ratio;
+                _scaleheight = _ori_height / ratio;
             }
             else
             {
@@ -423,11 +425,11 @@ namespace Verification.ViewModels
                     Val_T2 = val[0] + (val[1] << 8) + (val[2] << 16) + (val[3] << 24);
                     ShowVal_T3 = val[4] + (val[5] << 8) + (val[6] << 16) + (val[7] << 24);
                     Val_T5 = val[8] + (val[9] << 8) + (val[10] << 16) + (val[11] << 24);
-                    // Frame indexes wrap at 1024. If the end is before the start, 1023 is added so
+                    // Frame indexes wrap at 1024. If the end is before the start, 1024 is added so
                     // the slider range stays increasing; for example, start 1000, end 5 gives
-                    // 1028.
+                    // 1029.
                     if (ShowVal_T3 < Val_T2)
-                        Val_T3 = ShowVal_T3 + 1023;
+                        Val_T3 = ShowVal_T3 + 1024;
                     else
                         Val_T3 = ShowVal_T3;
                     Val_Flag |= 0x10;
@@ -448,7 +450,7 @@ namespace Verification.ViewModels
                     // Uses the same unwrap as the end index. The Val_T4 setter maps it back using
                     // modulo 1024.
                     if (ShowVal_T4 < Val_T2)
-                        Val_T4 = ShowVal_T4 + 1023;
+                        Val_T4 = ShowVal_T4 + 1024;
                     else
                         Val_T4 = ShowVal_T4;
                     _free_message_memory(val, dataToDraw);
@@ -915,7 +917,9 @@ namespace Verification.ViewModels
                 RaisePropertyChanged(ref _imageQuality_high, value, nameof(ImageQuality_High));
                 if (value == true)
                 {
+                    _pageshare.ShareGetLock();
                     _api_change_imagequality(32);
+                    _pageshare.ShareReleaseLock();
                 }
             }
         }
@@ -928,7 +932,9 @@ namespace Verification.ViewModels
                 RaisePropertyChanged(ref _imageQuality_Middle, value, nameof(ImageQuality_Middle));
                 if (value == true)
                 {
+                    _pageshare.ShareGetLock();
                     _api_change_imagequality(100);
+                    _pageshare.ShareReleaseLock();
                 }
             }
         }
@@ -941,7 +947,9 @@ namespace Verification.ViewModels
                 RaisePropertyChanged(ref _imageQuality_low, value, nameof(ImageQuality_Low));
                 if (value == true)
                 {
+                    _pageshare.ShareGetLock();
                     _api_change_imagequality(128);
+                    _pageshare.ShareReleaseLock();
                 }
             }
         }
