@@ -156,12 +156,13 @@ namespace Verification.ViewModels
                 case 27: // 0x1B
                     byte temp = val[0];
                     _sensor_alive = temp;
-                    // Bit i lights camera i-1. Lights are only ever set to Lime here, so a camera
-                    // that stops reporting keeps its Lime light.
+                    // Bit i lights camera i-1. A camera whose bit is clear is shown Gray.
                     for (int i = 1; i < 5; i++)
                     {
                         if (((temp >> i) & 0x01) == 1)
                             LED_CamAlive[i - 1] = Brushes.Lime;
+                        else
+                            LED_CamAlive[i - 1] = Brushes.Gray;
                     }
                     // Self-assignment forces a change notification, because the array contents
                     // change while the reference stays the same.
@@ -189,12 +190,14 @@ namespace Verification.ViewModels
                                 temp1 = val[i + 1];
                                 if (temp1 != 0)
                                 {
-                                    // A nonzero status byte only turns bits on; to clear single
-                                    // lights, a zero byte must be sent, which greys all four.
+                                    // The status byte is the full register value: bit j lights
+                                    // camera j-1, and a camera whose bit is clear is shown Gray.
                                     for (int j = 1; j < 5; j++)
                                     {
                                         if (((temp1 >> j) & 0x01) == 1)
                                             LED_CamStatus[j - 1] = Brushes.Lime;
+                                        else
+                                            LED_CamStatus[j - 1] = Brushes.Gray;
                                     }
                                 }
                                 else
