@@ -68,7 +68,7 @@ namespace Verification.ViewModels
 
         /// <summary>
         /// This is the size of the overlay bitmap for detection boxes. Its width is capped at 320,
-        /// and the constructor derives the height from the driver size.
+        /// and the constructor derives both sizes from the driver size by a whole ratio.
         /// </summary>
         private int _scalewidth = 320;
 
@@ -317,12 +317,13 @@ namespace Verification.ViewModels
                 
                 Parallel = wb_parallel;
 
-                // The integer division rounds the ratio down. For example, 640x480 gives 480 /
-                // (640 / 320) = 240. For 480x360, the ratio is 1, so the height stays 360 while
-                // the width is 320.
+                // The ratio is rounded up so the width stays at most 320. For example, 640x480
+                // gives ratio 2 and 320x240; 480x360 gives ratio 2 and 240x180.
                 if (_ori_width > _scalewidth)
                 {
-                    _scaleheight = _ori_height / (_ori_width / _scalewidth);
+                    int ratio = (_ori_width + _scalewidth - 1) / _scalewidth;
+                    _scalewidth = _ori_width / ratio;
+                    _scaleheight = _ori_height / ratio;
                 }
                 else
                 {
