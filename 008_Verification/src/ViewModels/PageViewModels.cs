@@ -293,7 +293,8 @@ namespace Verification.ViewModels
             mode = ShareRegisterRead(0x03);
             if ((mode & 0xC0) != 0)
             {
-                // On this branch the lock taken above is not released inside this method.
+                // On this branch the lock taken above is released before the handler call.
+                ShareReleaseLock();
                 _viewmodel_message_handler(4, null, (int)mode);
             }
             else
@@ -303,6 +304,7 @@ namespace Verification.ViewModels
                 // Register 0x75 holds the sensor ID, and the first entry in the sensor config list
                 // with the same ID wins. Any later entries with that ID are never used.
                 id = ShareRegisterRead(0x75);
+                _sensor_config_id = -1;
                 for (int a = 0; a < _configparser._sensorInfo.Count(); a++)
                 {
                     if (_configparser._sensorInfo[a].sensorid == id)
@@ -314,9 +316,9 @@ namespace Verification.ViewModels
                 // The lock is released before any handler call or config lookup below, so the UI
                 // callbacks run without holding it.
                 ShareReleaseLock();
-                // _sensor_config_id starts at -1 and is only set on a match. It is never set back
-                // to -1, so a match from an earlier power-on stays in effect when a later probe
-                // finds nothing.
+                // _sensor_config_id starts at -1 and is only set on a match. It is set back to -1
+                // before each probe, so a match from an earlier power-on does not stay in effect
+                // when a later probe finds nothing.
                 if (_sensor_config_id == -1)
                 {
                     _viewmodel_message_handler(3, null, 0);
