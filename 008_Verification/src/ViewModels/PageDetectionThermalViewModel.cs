@@ -110,7 +110,11 @@ namespace Verification.ViewModels
             // The detection-box bitmap is reduced by the same whole-number ratio. For example,
             // 640x480 becomes 320x240. Sources 320 wide or less keep their own size.
             if (this._ori_width > _scalewidth)
-                _scaleheight = this._ori_height / (this._ori_width / _scalewidth);
+            {
+                int ratio = (this._ori_width + _scalewidth - 1) / _scalewidth;
+                _scalewidth = this._ori_width / ratio;
+                _scaleheight = this._ori_height / ratio;
+            }
             else
             {
                 _scalewidth = this._ori_width;

@@ -198,9 +198,13 @@ namespace Verification.ViewModels
             
 
             // Integer ratio again: 640x480 gives 640/320 = 2 and a 320x240 box canvas. A width
-            // that is not a multiple of 320 truncates the divisor (960 gives 3, 800 gives 2).
+            // that is not a multiple of 320 rounds the divisor up (960 gives 3, 800 gives 3).
             if (_ori_width > _scalewidth)
-                _scaleheight = _ori_height / (_ori_width / _scalewidth);
+            {
+                int ratio = (_ori_width + _scalewidth - 1) / _scalewidth;
+                _scalewidth = _ori_width / ratio;
+                _scaleheight = _ori_height / ratio;
+            }
             else
             {
                 _scalewidth = _ori_width;
