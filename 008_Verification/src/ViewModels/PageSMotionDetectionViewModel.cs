@@ -334,6 +334,7 @@ namespace Verification.ViewModels
         /// </summary>
         public void Close()
         {
+            if (_ispFeed != null) _ispFeed._vm_message_handler -= new FeedImage._message_handler(vm_message);
             // The worker thread is aborted first so that no new messages are queued while the
             // bitmaps and helpers are being nulled.
             if (modelControl != null)

@@ -151,6 +151,7 @@ namespace Verification.ViewModels
         /// </summary>
         public void Close()
         {
+            if (_ispFeed != null) _ispFeed._vm_message_handler -= new View.FeedImage._message_handler(vm_message);
             if (modelControl != null) modelControl.AbortThread();
             if (t != null)
             {
