@@ -162,6 +162,17 @@ namespace Verification.Tests
         }
 
         [Fact]
+        public void AMissingImageEndsTheProgramJobWithAFailOverUsbAndHid()
+        {
+            var param = Program(0, Path.Combine(dir, "missing.bin"));
+            foreach (Log log in new[] { RunUsb(param), RunHid(param) })
+            {
+                Assert.Equal("FAIL (0x04000000)", log.lines.Last());
+                Assert.Equal("|ERR FlashProgram ", log.errMsg);
+            }
+        }
+
+        [Fact]
         public void PageEraseThenMassEraseOverUsbAndTheProgramStillFindsThePart()
         {
             var pages = new FlashParam { toDo = FlashParam.TO_DO_ERASE_SINGLE };
@@ -252,6 +263,14 @@ namespace Verification.Tests
             byte[][] codes = null;
             Assert.True(parseOk);
             Assert.Equal(0, vm.AscStringListToFlashFunc(rows, ref codes));
+
+            // A script that loads itself, or a row with no value, stops the parse at that row.
+            File.WriteAllText(Path.Combine(dir, "self.asc"), "0B 01\nLD self.asc\n4F 02\n");
+            Assert.Equal(new[] { "0B" }, new AscReader().LoadString(dir + "\\self.asc", ref parseOk)[0]);
+            Assert.False(parseOk);
+            File.WriteAllText(Path.Combine(dir, "short.asc"), "0B 01\n4F\n");
+            Assert.Equal(new[] { "01" }, new AscReader().LoadString(dir + "\\short.asc", ref parseOk)[1]);
+            Assert.False(parseOk);
 
             var param = new FlashParam { toDo = FlashParam.TO_DO_ERASE_MASS };
             param.ReplaceInitialCommands(codes);

@@ -187,6 +187,16 @@ namespace Verification.Tests
             Board(0x7F, 2);
             Assert.Equal(0x77u, Board(0x41));
             io.DeviceClose("fx3");
+
+            // A script that loads itself, or a row with no value, stops the parse at that row.
+            string self = Guid.NewGuid().ToString("N") + ".asc";
+            File.WriteAllText(Path.Combine(Path.GetTempPath(), self), "50 03\nLD " + self + "\n41 02\n");
+            Assert.Equal(new[] { "50" }, new AscReader().LoadString(Path.GetTempPath() + "\\" + self, ref parsed)[0]);
+            Assert.False(parsed);
+            File.Delete(Path.Combine(Path.GetTempPath(), self));
+            File.WriteAllText(script, "50 03\n41\n");
+            Assert.Equal(new[] { "03" }, new AscReader().LoadString(script, ref parsed)[1]);
+            Assert.False(parsed);
             File.Delete(script);
         }
 

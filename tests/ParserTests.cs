@@ -82,7 +82,8 @@ namespace Verification.Tests
             feed.DataParse(data);
             Assert.Equal("img1,2,280,170,40,60,1,0.5\nimg1,,0,0,0,0,2,0\n", Log(feed));
 
-            // A count the buffer cannot hold gives no boxes.
+            // A count the buffer cannot hold, with its 2-word header, gives no boxes.
+            Assert.Equal(0, feed.DataParse(data.Take(20).ToArray()));
             data[0] = 3;
             Assert.Equal(0, feed.DataParse(data));
             Assert.Empty(feed.GetData(1));
@@ -185,6 +186,8 @@ namespace Verification.Tests
             Put(data, 1804, 1, 2);
             Put(data, 1806, 100, 2); Put(data, 1810, 40, 2); data[1814] = 1; data[1815] = 50;
             var parser = new EmbededMotionParser(Config()) { prefix = "p" };
+            // A 1280x720 frame before it has a 160x90 map; this one goes back to 80x60.
+            parser.DataParse(data, 1280, 720);
             int logIt = parser.DataParse(data, 640, 480);
 
             // A 640x480 frame has an 80x60 map, 4 bytes a cell; set cells are 255,0,255,255.

@@ -116,6 +116,12 @@ namespace Verification.Tests
                 Assert.Equal(new byte[] { 0x26, 2, 1, 0, 72, 0, 1, 2, 0, 0, 0, (byte)(line >> 8), (byte)line, 0, 50, 1, 16 }, setting);
             }
             Assert.Null(new Cx3Reader().Load("MIPI_missing.cx3"));
+
+            // A number too large or with letters after it leaves its bytes at zero.
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "numDataLanes=300\nhResolution=64x\npllPrd=3\n");
+            Assert.Equal(new byte[] { 0, 0, 3, 0 }, new Cx3Reader().Load(file));
+            File.Delete(file);
         }
 
         /// <summary>

@@ -115,6 +115,14 @@ namespace Verification.Tests
             registers = LoadAsc(dir + "\\bad.asc", out parseOk);
             Assert.False(parseOk);
             Assert.Equal(new[] { "12" }, registers[0]);
+
+            // So does a script that loads itself, or a row with no value.
+            File.WriteAllText(Path.Combine(dir, "self.asc"), "12 34\nLD self.asc\n13 00\n");
+            Assert.Equal(new[] { "12" }, LoadAsc(dir + "\\self.asc", out parseOk)[0]);
+            Assert.False(parseOk);
+            File.WriteAllText(Path.Combine(dir, "short.asc"), "12 34\n13\n");
+            Assert.Equal(new[] { "34" }, LoadAsc(dir + "\\short.asc", out parseOk)[1]);
+            Assert.False(parseOk);
         }
 
         [Fact]
