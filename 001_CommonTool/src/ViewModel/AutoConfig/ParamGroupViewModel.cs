@@ -314,14 +314,14 @@ namespace CommonTool.ViewModel.AutoConfig
                 {
                     switch (op)
                     {
-                        // The names are crossed on purpose: group Get calls the parameter's
-                        // GetValue, which writes into the object, and Set calls SetValue, which
-                        // reads from it.
+                        // The parameter's names are crossed: group Get shows the object's value
+                        // through its SetValue, and Set writes the entered text into the object
+                        // through its GetValue.
                         case Op.Get:
-                            param.GetValue(obj);
+                            param.SetValue(obj);
                             break;
                         case Op.Set:
-                            param.SetValue(obj);
+                            param.GetValue(obj);
                             break;
                         default:
                             break;
