@@ -790,7 +790,7 @@ namespace DeviceWrapperLib
         {
             // The 7-bit id is shifted into the 8-bit address form that the bridge expects.
             // Example: 0x24 becomes 0x48.
-            id = (UInt32)(id << 1);
+            id = id << 1;
             return pxiPciWrapper.SetI2cSlaveID(id, addressBytes) == 0;
         }
 

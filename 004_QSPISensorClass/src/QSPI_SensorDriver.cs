@@ -789,7 +789,7 @@ namespace QSPI_SensorClass
             {
                 byte[] r_data = new byte[(data_len)];
 
-                QSPI_bit_combine(bulk_in_buffer, 0, r_data, bus_width, ((UInt32)(bytes_read - header_size)));
+                QSPI_bit_combine(bulk_in_buffer, 0, r_data, bus_width, bytes_read - header_size);
 
                 if (r_data.Length < 10)
                 {
@@ -861,7 +861,7 @@ namespace QSPI_SensorClass
             UInt32 wait_no_cnt = 0;
             UInt32 img_size = 0;
 
-            UInt32 bytes_per_image_pixel = (UInt32)((Image_Bpp + 7) / 8);//극단적인 경우 1bit한장에 몰려있는거 방지하려고 
+            UInt32 bytes_per_image_pixel = (Image_Bpp + 7) / 8;//극단적인 경우 1bit한장에 몰려있는거 방지하려고 
             UInt32 bytes_per_spi_pixel = Image_Bpp / (UInt32)spi_bus_width;
 
             UInt32 valid_img_size = Image_Width * Image_Height * bytes_per_spi_pixel;//spi 나온 데이터 전체 길이 

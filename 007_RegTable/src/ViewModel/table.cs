@@ -577,7 +577,7 @@ namespace RegTable.ViewModel
             {
                 // Assumes the sender is an XText inside Value inside Register; other additions
                 // will throw here.
-                XElement r = ((sender as XText).Parent as XElement).Parent as XElement;
+                XElement r = (sender as XText).Parent.Parent;
                 r.Attribute("IsModified").Value = "true";
                 XElement value = r.Element("Value");
                 string valueString = (string)value;

@@ -68,24 +68,24 @@ namespace Verification.Common
         {
 
             //사각형 부분만 잘라냄
-            WriteableBitmap writeableBitmap_crop = new WriteableBitmap((int)rect.Width, (int)rect.Height, 96, 96, PixelFormats.Bgr24, null);
-            Int32Rect drawRectVertical_crop = new Int32Rect(0, 0, (int)rect.Width, (int)rect.Height);
+            WriteableBitmap writeableBitmap_crop = new WriteableBitmap(rect.Width, rect.Height, 96, 96, PixelFormats.Bgr24, null);
+            Int32Rect drawRectVertical_crop = new Int32Rect(0, 0, rect.Width, rect.Height);
             int pixelsize_crop = 96;
             // This is bytes per pixel (3 for Bgr24), not a row stride. The row stride is built
             // from it below.
             int stride_crop = (writeableBitmap_crop.Format.BitsPerPixel + 7) / 8;
-            byte[] rgb_data_crop = new Byte[(int)rect.Width * (int)rect.Height * 3];
+            byte[] rgb_data_crop = new Byte[rect.Width * rect.Height * 3];
             int _x = 0;
             int _y = 0;
             int _pos = 0;
             // The centre is turned into a top-left corner. For example Y=100 with Height=40 gives
             // rows 80 to 119.
-            int _topY = (int)rect.Y - (int)rect.Height / 2;
-            int _bottomY = (int)_topY + (int)rect.Height;
+            int _topY = rect.Y - rect.Height / 2;
+            int _bottomY = _topY + rect.Height;
             // The column bounds are byte offsets (three per pixel), so the inner loop walks bytes,
             // not pixels.
-            int _leftX = ((int)rect.X - (int)rect.Width / 2) * 3;
-            int _rightX = ((int)rect.X - (int)rect.Width / 2 + (int)rect.Width) * 3;
+            int _leftX = (rect.X - rect.Width / 2) * 3;
+            int _rightX = (rect.X - rect.Width / 2 + rect.Width) * 3;
 
             for (_y = _topY; _y < _bottomY; _y++)
             {
@@ -100,7 +100,7 @@ namespace Verification.Common
             writeableBitmap_crop.WritePixels(drawRectVertical_crop, rgb_data_crop, cropstride_crop, 0);
 
 
-            BitmapSource tempBitmap = writeableBitmap_crop as BitmapSource;
+            BitmapSource tempBitmap = writeableBitmap_crop;
 
             double scaleFactorY = 0;
             // Scaling to pixelsize_crop on both axes gives a fixed 96x96 output whatever the
@@ -330,19 +330,19 @@ namespace Verification.Common
                         float topY = (float)(frameItem[i].Y - frameItem[i].Height / 2);
                         float topY2 = (float)(frameItem[i].Y + frameItem[i].Height / 2);
 
-                        string[] colortokens = frameItem[(int)i].Colorbgr.Split(',');
+                        string[] colortokens = frameItem[i].Colorbgr.Split(',');
 
                         // Colorbgr is "b,g,r" text, so tokens are taken in reverse order for
                         // FromArgb(r,g,b). Fewer than three tokens, or non-numeric ones, throw.
                         Color newcolor = Color.FromArgb(Int32.Parse(colortokens[2]), Int32.Parse(colortokens[1]), Int32.Parse(colortokens[0]));
 
                         Brush brush = new SolidBrush(newcolor);
-                        Font fontforspecific = new Font("Sans Serif", frameItem[(int)i].fontsize);
+                        Font fontforspecific = new Font("Sans Serif", frameItem[i].fontsize);
 
                         Font fonttype = new Font("Sans Serif", 8);
 
                         Pen p = new Pen(newcolor);
-                        p.Width = (float)frameItem[(int)i].Thickness;
+                        p.Width = (float)frameItem[i].Thickness;
 
                         // The rectangle is inset by half the pen width so that the stroke stays
                         // inside the box. For example a 4-pixel pen shifts the corner by 2 and
@@ -350,24 +350,24 @@ namespace Verification.Common
                         Rectangle rectangle = new Rectangle(
                        (int)(leftX + p.Width / 2),
                        (int)(topY + p.Width / 2),
-                       (int)(frameItem[(int)i].Width - p.Width),
-                       (int)(frameItem[(int)i].Height - p.Width));
+                       (int)(frameItem[i].Width - p.Width),
+                       (int)(frameItem[i].Height - p.Width));
                         G.DrawRectangle(p, rectangle);
 
                         Single confval = 0;
                         string detectiondata = "";
 
-                        if (frameItem[(int)i].showconf == "y")
+                        if (frameItem[i].showconf == "y")
                         {
                             // The displayed percentage is sqrt(32/conf)*100. For example conf=32
                             // gives 100.0% and conf=128 gives 50.0%. A conf of zero gives
                             // infinity.
-                            confval = (Single)Math.Sqrt(32d / frameItem[(int)i].conf) * 100;
-                            detectiondata = frameItem[(int)i].type + ", " + confval.ToString("F1") + "%";
+                            confval = (Single)Math.Sqrt(32d / frameItem[i].conf) * 100;
+                            detectiondata = frameItem[i].type + ", " + confval.ToString("F1") + "%";
                         }
                         else
                         {
-                            detectiondata = frameItem[(int)i].type;
+                            detectiondata = frameItem[i].type;
                         }
 
                         if (detectiondata.Length > 0)
@@ -382,11 +382,11 @@ namespace Verification.Common
                             G.DrawString(detectiondata, fontforspecific, System.Drawing.Brushes.White, rectangleforfont);
                         }
 
-                        if (frameItem[(int)i]._showdetectionplus)
+                        if (frameItem[i]._showdetectionplus)
                         {
                             // Head pose, age and gender go to the right of the box, lined up with
                             // its top edge.
-                            filldetectionplus_information(G, frameItem[(int)i], leftX, topY);
+                            filldetectionplus_information(G, frameItem[i], leftX, topY);
                         }
                     }
                     if (flag > 0)
@@ -502,7 +502,7 @@ namespace Verification.Common
             WriteableBitmap writeableBitmap = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgr32, null);
             Int32Rect drawRect = new Int32Rect(0, 0, width, height);
             int pixelsize = (writeableBitmap.Format.BitsPerPixel + 7) / 8;
-            byte[] rgb_data = new Byte[(int)width * (int)height * 4];
+            byte[] rgb_data = new Byte[width * height * 4];
             int stride_rgbwb = writeableBitmap.PixelWidth * pixelsize;
             for (y = 0; y < height; y++)
             {
@@ -520,7 +520,7 @@ namespace Verification.Common
                 }
             }
             writeableBitmap.WritePixels(drawRect, rgb_data, stride_rgbwb, 0);
-            BitmapSource tempBitmap = writeableBitmap as BitmapSource;
+            BitmapSource tempBitmap = writeableBitmap;
 
             // The target size is reached by a scale factor. The resulting pixel size is rounded by
             // WPF and can differ from targetwidth or targetheight by one.
@@ -564,32 +564,32 @@ namespace Verification.Common
                         float leftX = (float)(frameItem[i].X - frameItem[i].Width / 2);
                         float topY = (float)(frameItem[i].Y - frameItem[i].Height / 2);
 
-                        string[] colortokens = frameItem[(int)i].Colorbgr.Split(',');
+                        string[] colortokens = frameItem[i].Colorbgr.Split(',');
 
                         // Colorbgr is parsed as "b,g,r", the same as in the scaled overload.
                         Color newcolor = Color.FromArgb(Int32.Parse(colortokens[2]), Int32.Parse(colortokens[1]), Int32.Parse(colortokens[0]));
 
                         Pen p = new Pen(newcolor);
 
-                        p.Width = (float)frameItem[(int)i].Thickness * offsetfornoveal1080;
+                        p.Width = (float)frameItem[i].Thickness * offsetfornoveal1080;
 
                         Rectangle rectangle = new Rectangle(
                        (int)(leftX + p.Width / 2),
                        (int)(topY + p.Width / 2),
-                       (int)(frameItem[(int)i].Width - p.Width),
-                       (int)(frameItem[(int)i].Height - p.Width));
+                       (int)(frameItem[i].Width - p.Width),
+                       (int)(frameItem[i].Height - p.Width));
                         G.DrawRectangle(p, rectangle);
 
                         StringFormat sf = new StringFormat();
 
                         // The id text is centred in the box area.
-                        RectangleF rectStr = new RectangleF((int)leftX, (int)topY, (int)(frameItem[(int)i].Width), (int)(frameItem[(int)i].Height));
+                        RectangleF rectStr = new RectangleF((int)leftX, (int)topY, (int)(frameItem[i].Width), (int)(frameItem[i].Height));
 
                         sf.LineAlignment = StringAlignment.Center;
                         sf.Alignment = StringAlignment.Center;
                         G.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
-                        if (frameItem[(int)i].showconf == "y" && (int)(frameItem[(int)i].fontsize * offsetfornoveal1080) > 0)
-                            G.DrawString(frameItem[(int)i].objid.ToString(), new Font("Arial", (int)(frameItem[(int)i].fontsize * offsetfornoveal1080), System.Drawing.FontStyle.Bold), System.Drawing.Brushes.White, rectStr, sf);
+                        if (frameItem[i].showconf == "y" && (int)(frameItem[i].fontsize * offsetfornoveal1080) > 0)
+                            G.DrawString(frameItem[i].objid.ToString(), new Font("Arial", (int)(frameItem[i].fontsize * offsetfornoveal1080), System.Drawing.FontStyle.Bold), System.Drawing.Brushes.White, rectStr, sf);
 
 
 
@@ -598,12 +598,12 @@ namespace Verification.Common
                         // The type label box sits two font-heights above the box and is twice the
                         // box width wide, so long names are less likely to wrap. Its font is not
                         // multiplied by the factor, unlike its position.
-                        RectangleF rectStr2 = new RectangleF((int)leftX, (int)(topY - 2 * frameItem[(int)i].fontsize * offsetfornoveal1080), (int)(frameItem[(int)i].Width * 2), (int)(2 * frameItem[(int)i].fontsize * offsetfornoveal1080));
+                        RectangleF rectStr2 = new RectangleF((int)leftX, (int)(topY - 2 * frameItem[i].fontsize * offsetfornoveal1080), (int)(frameItem[i].Width * 2), (int)(2 * frameItem[i].fontsize * offsetfornoveal1080));
 
                         sfText.LineAlignment = StringAlignment.Near;
                         sfText.Alignment = StringAlignment.Near;
                         G.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
-                        G.DrawString(frameItem[(int)i].type, new Font("Arial", frameItem[(int)i].fontsize, System.Drawing.FontStyle.Regular), new SolidBrush(newcolor), rectStr2, sfText);
+                        G.DrawString(frameItem[i].type, new Font("Arial", frameItem[i].fontsize, System.Drawing.FontStyle.Regular), new SolidBrush(newcolor), rectStr2, sfText);
                     }
                 }
                 // Bitmap Unlock Image
@@ -725,7 +725,7 @@ namespace Verification.Common
             int rgbstride = writeableBitmap.PixelWidth * rawStride;
 
             // The destination is 4/3 the size of data, so the trailing quarter stays zero.
-            Array.Copy(data, outputdata, (int)data.Length);
+            Array.Copy(data, outputdata, data.Length);
             writeableBitmap.WritePixels(rect, outputdata, rgbstride, 0);
         }
 

@@ -640,7 +640,7 @@ namespace Verification.Common
             parameter.ui32TransferDirection = 0;
             parameter.ui32Request = 0x22;
             parameter.ui32Index = 0x1;
-            parameter.ui32Value = (uint)i2c_freq;
+            parameter.ui32Value = i2c_freq;
             parameter.pDataBuffer = packet;
             parameter.ui32DataLength = 1;
 

@@ -112,12 +112,12 @@ namespace Verification.Model
             obj_num = (int)dataIn[0];
             // This bound counts the 2-word header as well as the object words. When the check
             // trips, obj is left empty and 0 is returned.
-            if (((UInt32)dataIn[0] * ObjectW + obj_ptr) > dataIn.Length)
+            if ((dataIn[0] * ObjectW + obj_ptr) > dataIn.Length)
             {
                 System.Diagnostics.Trace.TraceInformation("error happend!!");
                 return 0;
             }
-            for (int i = 0; i < (UInt32)dataIn[0]; i++)
+            for (int i = 0; i < dataIn[0]; i++)
             {
                 FrameItem temp = new FrameItem();
                 temp.X = dataIn[obj_ptr + i * ObjectW + 0] + (dataIn[obj_ptr + i * ObjectW + 1] << 8); ;
