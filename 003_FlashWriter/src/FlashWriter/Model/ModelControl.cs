@@ -1,3 +1,4 @@
+using Common.ErrorFlag;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -69,7 +70,7 @@ namespace FlashWriter.Model
                 result = _flash.GetBcdValue(ref pval);
                 if (result != 0)
                 {
-                    errCode += 0x10000000 + result;
+                    errCode += ErrorFlag.CONTROL_BCD_USB + result;
                     errorMsg += "| ERR GetBcdValue";
                     _param.toDo = 4;
                 }
@@ -78,7 +79,7 @@ namespace FlashWriter.Model
                     // Values below 0x0300 are rejected with the same code as a failed BCD read.
                     if (pval < 0x0300)
                     {
-                        errCode += 0x10000000 + result;
+                        errCode += ErrorFlag.CONTROL_BCD_USB + result;
                         errorMsg += "| ERR CheckBcdValue";
                         _param.toDo = 4;
                     }
@@ -137,7 +138,7 @@ namespace FlashWriter.Model
 
                             if (result != 0)
                             {
-                                errCode += 0x01000000 | result;
+                                errCode += ErrorFlag.CONTROL_ERASE_SINGLE | result;
                                 errorMsg = "|ERR EraseSingle ";
                             }
                             break;
@@ -164,7 +165,7 @@ namespace FlashWriter.Model
                                 errCode = 0;
                             else
                             {
-                                errCode += 0x02000000 | result;
+                                errCode += ErrorFlag.CONTROL_ERASE_MASS | result;
                                 errorMsg = "|ERR EraseMass ";
                             }
                             break;
@@ -205,7 +206,7 @@ namespace FlashWriter.Model
                                     }
                                     catch (Exception)
                                     {
-                                        errCode += 0x04000000;
+                                        errCode += ErrorFlag.CONTROL_FLASH_PROGRAM;
                                         errorMsg = "|ERR FlashProgram ";
                                         break;
                                     }
@@ -249,7 +250,7 @@ namespace FlashWriter.Model
 
                             if (result != 0)
                             {
-                                errCode += 0x04000000 + result;
+                                errCode += ErrorFlag.CONTROL_FLASH_PROGRAM + result;
                                 errorMsg = "|ERR FlashProgram ";
                             }
 
@@ -269,7 +270,7 @@ namespace FlashWriter.Model
                 // to the code.
                 if ((result = _flash.ClosePort()) != 0)
                 {
-                    errCode += 0x00400000 + result;
+                    errCode += ErrorFlag.CONTROL_CLOSEPORT + result;
                     errorMsg += "|Err ClosePort ";
                 }
 

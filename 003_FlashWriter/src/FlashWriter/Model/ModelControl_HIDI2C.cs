@@ -1,3 +1,4 @@
+using Common.ErrorFlag;
 using System;
 using CyleRa.Model;
 using System.Diagnostics;
@@ -167,7 +168,7 @@ namespace FlashWriter.Model
                                 }
                                 catch (Exception)
                                 {
-                                    errCode += 0x04000000;
+                                    errCode += ErrorFlag.CONTROL_FLASH_PROGRAM;
                                     errorMsg = "|ERR FlashProgram ";
                                     break;
                                 }
@@ -234,7 +235,7 @@ namespace FlashWriter.Model
                             {
                                 // The failing start page is added into the low bits of the
                                 // 0x04000000 program error code.
-                                errCode += (uint)(0x04000000 + page_num);
+                                errCode += (uint)(ErrorFlag.CONTROL_FLASH_PROGRAM + page_num);
                                 errorMsg = "|ERR FlashProgram with Page = " + page_num.ToString();
                             }
 

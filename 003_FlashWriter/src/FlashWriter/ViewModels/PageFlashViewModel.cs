@@ -1,3 +1,4 @@
+using Common.ErrorFlag;
 using FlashWriter.Model;
 using FlashWriter.Common;
 using FlashWriter;
@@ -588,16 +589,16 @@ namespace FlashWriter.ViewModels
                 case 0:
                     // Masks the error code with 0x1FF00000; the hint shown depends on which of the
                     // listed values the result matches.
-                    if (((errCodeIn & 0x1FF00000) == 0x00800000) || ((errCodeIn & 0x1FF00000) == 0x00200000))
+                    if (((errCodeIn & ErrorFlag.CONTROL_MASK) == ErrorFlag.CONTROL_CHECK_HWID) || ((errCodeIn & ErrorFlag.CONTROL_MASK) == ErrorFlag.CONTROL_OPENPORT))
                         PublicWarning("Please check connection or I2C/SPI selection");
-                    else if ((errCodeIn & 0x1FF00000) == 0x10000000)
+                    else if ((errCodeIn & ErrorFlag.CONTROL_MASK) == ErrorFlag.CONTROL_BCD_USB)
                         PublicWarning("Please ensure the usb port is emulated as USB 3.0!\nConnect usb 3.0 cable to usb 3.0 usb port directly (without usb hub)!");
                     TerminalUIUpdate();
                     break;
                 case 1:
                     break;
                 case 2:
-                    if ((errCodeIn & 0x08000000) == 0x08000000)
+                    if ((errCodeIn & ErrorFlag.CONTROL_NO_INITIAL_FILE) == ErrorFlag.CONTROL_NO_INITIAL_FILE)
                         PublicWarning("No initial asc, use default initial commands");
                     break;
                 case 3:
