@@ -254,19 +254,19 @@ namespace Verification.Model
         /// ignored, so widths that are not a multiple of 4 will shear the image. An existing file
         /// is never overwritten.
         /// </summary>
-        private void SaveBitmap(string filename, byte[] bgra_bytes, int bgra_width, int bgra_height)
+        private void SaveBitmap(string filename, byte[] bgr_bytes, int bgr_width, int bgr_height)
         {
             if (!File.Exists(filename))
             {
-                using (Bitmap bmp = new Bitmap(bgra_width, bgra_height, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
+                using (Bitmap bmp = new Bitmap(bgr_width, bgr_height, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
                 {
                     BitmapData bmp_data = bmp.LockBits(new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.WriteOnly, bmp.PixelFormat);
                     IntPtr bmp_ptr = bmp_data.Scan0;
                     // Rows are copied one by one, since each bitmap row is padded to a multiple of
                     // 4 bytes.
-                    int rowBytes = bgra_width * 3;
-                    for (int r = 0; r < bgra_height && (r + 1) * rowBytes <= bgra_bytes.Length; r++)
-                        System.Runtime.InteropServices.Marshal.Copy(bgra_bytes, r * rowBytes, IntPtr.Add(bmp_ptr, r * bmp_data.Stride), rowBytes);
+                    int rowBytes = bgr_width * 3;
+                    for (int r = 0; r < bgr_height && (r + 1) * rowBytes <= bgr_bytes.Length; r++)
+                        System.Runtime.InteropServices.Marshal.Copy(bgr_bytes, r * rowBytes, IntPtr.Add(bmp_ptr, r * bmp_data.Stride), rowBytes);
                     bmp.UnlockBits(bmp_data);
                     bmp.Save(filename, System.Drawing.Imaging.ImageFormat.Bmp);
                 }
