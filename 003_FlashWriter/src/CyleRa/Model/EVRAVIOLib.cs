@@ -106,7 +106,7 @@ namespace CyleRa.Model
         public static extern int hid_get_serial_number_string_encoded(IntPtr device, byte[] string_buffer, int max_length);
 
         [DllImport(HIDAPI_LIBRARY, CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
-        public static extern int hid_open_path(string path);
+        public static extern IntPtr hid_open_path(string path);
         
         [DllImport(HIDTEST_LIBRARY, CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
         public static extern void SetI2cIoHandle(IntPtr I2cIo);
