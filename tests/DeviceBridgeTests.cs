@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using DeviceWrapperLib;
+using lanberen;
 using QSPI_SensorClass;
 using Xunit;
 
@@ -87,6 +89,22 @@ namespace Verification.Tests
             Assert.Equal(new byte[] { 0, 0, 0, 16, 2, 0, 0, 0, 0, 0, 0, 0 }, packet.Take(12));
             Assert.Equal(new byte[] { 0x0E, 0x0E, 0x0E, 0x0E, 0x0E, 0x0E, 0x0F, 0x0E }, packet.Skip(12).Take(8));
             Assert.Equal(new byte[] { 0x05, 0x5A }, packet.Skip(28).Take(2));
+        }
+
+        [Fact]
+        public void ObjectParametersCrossTheNativeBoundary()
+        {
+            var param = new SOBJParam_cs(10);
+            param.center[19] = 2.5;
+            param.rectBoundary[9] = new System.Drawing.Rectangle(1, 2, 3, 4);
+            IntPtr native = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(SOBJParam_cs)));
+            try
+            {
+                Marshal.StructureToPtr(param, native, false);
+                var back = (SOBJParam_cs)Marshal.PtrToStructure(native, typeof(SOBJParam_cs));
+                Assert.Equal((2.5, 4), (back.center[19], back.rectBoundary[9].Height));
+            }
+            finally { Marshal.FreeHGlobal(native); }
         }
     }
 }

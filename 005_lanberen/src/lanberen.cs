@@ -51,12 +51,16 @@ namespace lanberen
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10, ArraySubType = UnmanagedType.U4)]
         public UInt32[] AOI;
 
+        /// <summary>
+        /// x and y of each object in turn: object i at [2 * i] and [2 * i + 1].
+        /// </summary>
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 20, ArraySubType = UnmanagedType.R8)]
-        public double[][] center;
+        public double[] center;
 
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 20, ArraySubType = UnmanagedType.R8)]
-        public double[][] caliCenter;
+        public double[] caliCenter;
 
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10)]
         public Rectangle[] rectBoundary;
 
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10, ArraySubType = UnmanagedType.I4)]
@@ -74,17 +78,10 @@ namespace lanberen
             objFrmCnt = new UInt32[member_size];
             objectSize = new UInt32[member_size];
             AOI = new UInt32[member_size];
-            // Each object gets its own two-element pair, so 10 objects hold 10 × 2 = 20 doubles,
-            // the count in SizeConst above.
-            center = new double[member_size][];
-            caliCenter = new double[member_size][];
-            // Every pair is allocated here so that center[i] and caliCenter[i] are never null once
-            // constructed.
-            for (int i = 0; i < member_size; i++)
-            {
-                center[i] = new double[2];
-                caliCenter[i] = new double[2];
-            }
+            // Each object holds a pair, so 10 objects hold 10 × 2 = 20 doubles, the count in
+            // SizeConst above.
+            center = new double[member_size * 2];
+            caliCenter = new double[member_size * 2];
             rectBoundary = new Rectangle[member_size];
             mObjectMoment = new int[member_size];
         }
