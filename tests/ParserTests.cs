@@ -118,9 +118,9 @@ namespace Verification.Tests
             parser.SetDiv(0);
             parser.DataParse(data);
 
-            // A div of 0 scales by 2: logits -2/2 and 0 give e/(1+e) for the second class.
-            Assert.Equal(new[] { 1f, 0.731058f }, parser.GetData());
-            Assert.Equal("p,1,0.731058\n", Log(parser));
+            // A div of 0 scales by 2^0: logits -2 and 0 give e^2/(1+e^2) for the second class.
+            Assert.Equal(new[] { 1f, 0.880797f }, parser.GetData());
+            Assert.Equal("p,1,0.880797\n", Log(parser));
         }
 
         [Fact]

@@ -71,14 +71,9 @@ namespace Verification.Model
             return Constants.SUCCESS;
         }
 
-        /// <summary>
-        /// A div of 0 is replaced by 1, so the scale is never 2^0.
-        /// </summary>
         public int SetDiv(uint _div)
         {
             div = _div;
-            if (div == 0)
-                div = 1;
             return Constants.SUCCESS;
 
         }
