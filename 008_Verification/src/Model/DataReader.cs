@@ -340,8 +340,7 @@ namespace Verification.Model
         }
         /// <summary>
         /// Reads 256-byte vendor reports until totalLength bytes have been copied. A nonzero status
-        /// from the HID call retries the same index with no limit, so the loop only ends once every
-        /// chunk succeeds.
+        /// from the HID call, which has retried already, ends the read and is returned.
         /// </summary>
         private int GetReportDataFromHID(DataDescription description, uint eventtype, ref uint[] retArray)
         {
@@ -365,6 +364,8 @@ namespace Verification.Model
                     Index = Index + totalsize;
                     RemainCount = RemainCount - totalsize;
                 }
+                else
+                    break;
             }
             return gstatus;
         }
