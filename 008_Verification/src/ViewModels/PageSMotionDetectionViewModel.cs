@@ -145,9 +145,8 @@ namespace Verification.ViewModels
                 _cur_ascfilename = "Asc//" + pageshare._ascfilename;
 
             // If the script is missing, the constructor returns before any bitmap, timer or
-            // ModelControl is created. Close() and Log_En() check for null, but the bound commands
-            // and setters such as StatusPolling do not. The error text is suppressed only when the
-            // name is "idle", in any letter case.
+            // ModelControl is created. Close(), Log_En() and StatusPolling check for null. The
+            // error text is suppressed only when the name is "idle", in any letter case.
             if (!File.Exists(_cur_ascfilename))
             {
                 if (pageshare._ascfilename.ToLower() != "idle")
@@ -1075,13 +1074,13 @@ namespace Verification.ViewModels
                 // Turning polling off greys the three status lights so that stale state is not
                 // shown. Detected is left as it was.
                 if (_StatusPolling)
-                    modelControl.start_monitor();
+                    modelControl?.start_monitor();
                 else
                 {
                     Color_Motion = Brushes.Gray;
                     Color_Detection = Brushes.Gray;
                     Color_FastLearn = Brushes.Gray;
-                    modelControl.stop_monitor();
+                    modelControl?.stop_monitor();
                 }
             }
         }

@@ -542,10 +542,9 @@ namespace Verification.ViewModels
             set
             {
                 RaisePropertyChanged(ref _StatusPolling, value, nameof(StatusPolling));
-                // This setter uses modelControl without a null check, so it requires a
-                // successfully constructed page that has not been closed.
+                // A page whose script was missing, or that is closed, has no modelControl to poll.
                 if (_StatusPolling)
-                    modelControl.start_monitor();
+                    modelControl?.start_monitor();
                 else
                 {
                     // When polling stops, the indicators are reset to gray so they do not show
@@ -553,7 +552,7 @@ namespace Verification.ViewModels
                     Color_Motion = System.Windows.Media.Brushes.Gray;
                     Color_Detection = System.Windows.Media.Brushes.Gray;
                     Color_FastLearn = System.Windows.Media.Brushes.Gray;
-                    modelControl.stop_monitor();
+                    modelControl?.stop_monitor();
                 }
             }
         }

@@ -827,12 +827,12 @@ namespace Verification.ViewModels
                 RaisePropertyChanged(ref this._StatusPolling, value, nameof(StatusPolling));
                 // Turning polling off greys out both status lights before the monitor stops.
                 if (_StatusPolling == true)
-                    modelControl.start_monitor();
+                    modelControl?.start_monitor();
                 else
                 {
                     Color_Motion = System.Windows.Media.Brushes.Gray;
                     Color_Detection = System.Windows.Media.Brushes.Gray;
-                    modelControl.stop_monitor();
+                    modelControl?.stop_monitor();
                 }
             }
         }
