@@ -31,7 +31,7 @@ namespace RegTable.ViewModel
         /// <summary>
         /// -1 means all banks; any other value limits device transfers to the bank with that Index.
         /// </summary>
-        int updateBank;
+        int updateBank = -1;
         public Table()
         {
             ds = new DevWrapper();
@@ -735,13 +735,14 @@ namespace RegTable.ViewModel
                     if (DevWrapper.AfterFromDviceHandler != null)
                         DevWrapper.AfterFromDviceHandler();
                 }
-                catch
+                catch (Exception ex)
                 {
                     if (DevWrapper.AfterFromDviceHandler != null)
                         DevWrapper.AfterFromDviceHandler();
+                    MessageBox.Show("Save failed: " + ex.Message);
+                    return;
                 }
 
-                // Shown even when saving failed.
                 MessageBox.Show("Save finished.");
             }
 
