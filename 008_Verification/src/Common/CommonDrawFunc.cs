@@ -710,9 +710,8 @@ namespace Verification.Common
         }
 
         /// <summary>
-        /// Copies data into a zero-filled four-byte-per-pixel buffer whose height is taken as
-        /// data.Length/3/width. The bytes are copied straight across and not expanded pixel by
-        /// pixel.
+        /// Copies three-byte pixels into a buffer laid out as the bitmap's pixels, whose height is
+        /// taken as data.Length/3/width. A four-byte pixel gets an opaque fourth byte.
         /// </summary>
         public void fillrectdraw(int width, int height, ref WriteableBitmap writeableBitmap, byte[] data)
         {
@@ -724,8 +723,11 @@ namespace Verification.Common
             int rawStride = (writeableBitmap.Format.BitsPerPixel + 7) / 8;
             int rgbstride = writeableBitmap.PixelWidth * rawStride;
 
-            // The destination is 4/3 the size of data, so the trailing quarter stays zero.
-            Array.Copy(data, outputdata, data.Length);
+            for (int i = 0; i < pixels_per_line * character_height; i++)
+            {
+                Array.Copy(data, i * 3, outputdata, i * rawStride, 3);
+                if (rawStride == 4) outputdata[i * 4 + 3] = 0xFF;
+            }
             writeableBitmap.WritePixels(rect, outputdata, rgbstride, 0);
         }
 
