@@ -257,7 +257,7 @@ namespace Verification.Tests
             Assert.StartsWith("=== Following initial codes will be sent at beginning ===\n\n7F 00\n0B 01\n7F 04", vm.BindFlashMessage);
 
             string asc = Path.Combine(dir, "init.asc");
-            File.WriteAllText(asc, "0B 5A // first\nDL 0120\n4F 33\n");
+            File.WriteAllText(asc, "0B 5A // first\n  DL 0120\n4F  33\n");
             bool parseOk = false;
             List<string>[] rows = new AscReader().LoadString(asc, ref parseOk);
             byte[][] codes = null;

@@ -174,7 +174,7 @@ namespace Verification.Tests
         public void AscScriptAppliesMasksBanksAndDelays()
         {
             string script = Path.GetTempFileName();
-            File.WriteAllText(script, "// masked write\n50 03 [mask]0F\n7F 02\n41 77 // in bank 2\nDL 5\n");
+            File.WriteAllText(script, "// masked write\n50 03  [mask]0F\n7F 02\n\t41 77 // in bank 2\nDL 5\n");
             Iodriver io = Open("fx3");
             Board(0x7F, 0);
             Board(0x50, 0x5A);

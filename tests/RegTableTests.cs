@@ -100,7 +100,7 @@ namespace Verification.Tests
         public void AscScriptWritesTheDevice()
         {
             string dir = WorkbookFolder();
-            File.WriteAllText(Path.Combine(dir, "main.asc"), "// bank 1\n7F 01\n20 0E\n11 05 mask[0F]\n\nDL 1\nLD sub.asc\n");
+            File.WriteAllText(Path.Combine(dir, "main.asc"), "// bank 1\n7F 01\n  20 0E\n11  05 mask[0F]\n\nDL 1\nLD sub.asc\n");
             File.WriteAllText(Path.Combine(dir, "sub.asc"), "21 3C // included\n");
             File.WriteAllText(Path.Combine(dir, "bad.asc"), "12 34\nZZ 00\n13 00\n");
             board[0x11] = 0xF0;

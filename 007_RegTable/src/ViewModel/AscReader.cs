@@ -75,7 +75,7 @@ namespace RegTable.ViewModel
                 {
                     readLine = readLine.Substring(0, commentIndex);
                 }
-                string[] words = readLine.Split(delimiterChars);
+                string[] words = readLine.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
 
                 //Check does it a empty line
                 Boolean skipOtherCheck = true;
@@ -258,7 +258,7 @@ namespace RegTable.ViewModel
                 {
                     readLine = readLine.Substring(0, commentIndex);
                 }
-                string[] words = readLine.Split(delimiterChars);
+                string[] words = readLine.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
 
                 //Check does it a empty line
                 Boolean skipOtherCheck = true;

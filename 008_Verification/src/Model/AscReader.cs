@@ -83,7 +83,7 @@ namespace Verification.Model
                 }
 
                 // Split and Trim
-                result = line.Split(splitchar);
+                result = line.Split(splitchar, StringSplitOptions.RemoveEmptyEntries);
                 
                 // check empty row
                 bool ContainItem = true;// default invalid
@@ -225,7 +225,7 @@ namespace Verification.Model
                 }
 
                 // Split and Trim
-                result = line.Split(splitchar);
+                result = line.Split(splitchar, StringSplitOptions.RemoveEmptyEntries);
                 
                 // check empty row
                 bool ContainItem = true;// default invalid

@@ -52,8 +52,7 @@ namespace FlashWriter.Model
             string patt_asc = @"^([A-Za-z0-9_])+.asc";
             Regex reg_asc = new Regex(patt_asc);
 
-            // Consecutive separators produce empty tokens, so "A0  12" puts an empty string at
-            // line[1].
+            // Consecutive separators count as one, so "A0  12" and an indented line split alike.
             char[] chararrForSplit = new char[] { ' ', '\t', '\n' };
 
             int lineNo = 1;
@@ -70,7 +69,7 @@ namespace FlashWriter.Model
                     {
                         oneLine = oneLine.Substring(0, commentIndex);
                     }
-                    string[] line = oneLine.Split(chararrForSplit);
+                    string[] line = oneLine.Split(chararrForSplit, StringSplitOptions.RemoveEmptyEntries);
                     bool empty = true;
                     foreach (string str in line)
                     {
@@ -199,7 +198,7 @@ namespace FlashWriter.Model
                     {
                         oneLine = oneLine.Substring(0, commentIndex);
                     }
-                    string[] line = oneLine.Split(chararrForSplit);
+                    string[] line = oneLine.Split(chararrForSplit, StringSplitOptions.RemoveEmptyEntries);
                     bool empty = true;
                     foreach (string str in line)
                     {
